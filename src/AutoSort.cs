@@ -78,7 +78,7 @@ namespace LorsaVel.TIMS
                 ZDO save = chest != null ? ChestRules.Save(chest) : null;
                 // A destroyed chest compares equal to null here and is dropped along with the
                 // other cases.
-                if (save == null || !chest.IsOwner() || !TimsPlugin.AutoSort.Value || Get(save) == SortBy.Off)
+                if (save == null || !chest.IsOwner() || !TimsPlugin.AutoSort.Value || Get(save) == SortBy.Nothing)
                 {
                     Waiting.Remove(chest);
                 }
@@ -226,7 +226,7 @@ namespace LorsaVel.TIMS
             private static void Postfix(Container __instance)
             {
                 ZDO save = __instance.IsOwner() ? ChestRules.Save(__instance) : null;
-                if (save != null && Get(save) != SortBy.Off)
+                if (save != null && Get(save) != SortBy.Nothing)
                 {
                     Waiting[__instance] = Time.time + Settle;
                 }
