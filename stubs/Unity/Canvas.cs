@@ -1,0 +1,35 @@
+// Stand-in for the Unity engine: Canvas, the root of UI drawing; holds its settings.
+namespace UnityEngine
+{
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+        public int sortingOrder { get; set; }
+        public bool overrideSorting { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public Camera worldCamera { get; set; }
+
+        public bool isRootCanvas
+        {
+            get { return (object)transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
+        }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; (object)t != null; t = t.parent)
+                {
+                    Canvas c = t.GetComponent<Canvas>();
+                    if (c != null)
+                    {
+                        root = c;
+                    }
+                }
+                return root;
+            }
+        }
+    }
+}

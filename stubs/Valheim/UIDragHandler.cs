@@ -1,0 +1,6 @@
+// Stand-in for the game: lets a UI element be dragged.
+using UnityEngine;
+
+public class UIDragHandler : MonoBehaviour
+{
+}

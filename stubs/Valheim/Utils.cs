@@ -1,0 +1,16 @@
+// Stand-in for the game: small helpers the add-on calls.
+using UnityEngine;
+
+public static class Utils
+{
+    /// <summary>The prefab's name: an instance's name without the "(Clone)" that copying adds.</summary>
+    public static string GetPrefabName(GameObject gameObject) => GetPrefabName(gameObject.name);
+
+    public static string GetPrefabName(string name)
+    {
+        int clone = name.IndexOf("(Clone)", System.StringComparison.Ordinal);
+        return clone >= 0 ? name.Substring(0, clone) : name;
+    }
+
+    public static Camera GetMainCamera() => Camera.main;
+}

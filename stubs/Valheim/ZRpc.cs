@@ -1,0 +1,4 @@
+// Stand-in for the game: one peer connection's remote calls.
+public class ZRpc
+{
+}
