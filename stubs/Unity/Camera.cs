@@ -8,6 +8,5 @@ namespace UnityEngine
             get { Camera[] all = Object.FindObjectsByType<Camera>(FindObjectsSortMode.None); return all.Length > 0 ? all[0] : null; }
         }
 
-        public float fieldOfView { get; set; } = 60f;
     }
 }

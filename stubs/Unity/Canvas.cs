@@ -1,19 +1,13 @@
 // Stand-in for the Unity engine: Canvas, the root of UI drawing; holds its settings.
 namespace UnityEngine
 {
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
         public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public Camera worldCamera { get; set; }
-
-        public bool isRootCanvas
-        {
-            get { return (object)transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
-        }
 
         public Canvas rootCanvas
         {

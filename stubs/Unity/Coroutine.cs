@@ -14,7 +14,7 @@ namespace UnityEngine
         internal bool m_done;
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         private object m_wait;
-        private float m_waitUntil;
+        private double m_waitUntil;
         private int m_frame = -1;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -40,7 +40,7 @@ namespace UnityEngine
             {
                 return;
             }
-            if (m_wait is WaitForSeconds && Time.time < m_waitUntil)
+            if (m_wait is WaitForSeconds && Time.s_time < m_waitUntil - 1e-6)
             {
                 return;
             }
@@ -101,7 +101,7 @@ namespace UnityEngine
                 WaitForSeconds wait = y as WaitForSeconds;
                 if (wait != null)
                 {
-                    m_waitUntil = Time.time + wait.m_seconds;
+                    m_waitUntil = Time.s_time + wait.m_seconds;
                 }
                 m_wait = y;
                 return;

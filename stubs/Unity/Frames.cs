@@ -61,7 +61,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour.Invocation call in b.m_invokes.ToArray())
             {
-                if (b.m_destroyed || !b.gameObject.activeInHierarchy || call.Due > Time.time + 1e-6f || !b.m_invokes.Contains(call))
+                if (b.m_destroyed || !b.gameObject.activeInHierarchy || call.Due > Time.s_time + 1e-6 || !b.m_invokes.Contains(call))
                 {
                     continue;
                 }

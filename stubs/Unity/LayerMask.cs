@@ -34,11 +34,6 @@ namespace UnityEngine
             return string.IsNullOrEmpty(layerName) ? -1 : s_names.IndexOf(layerName);
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < s_names.Count ? s_names[layer] : "";
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

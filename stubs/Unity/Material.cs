@@ -47,25 +47,10 @@ namespace UnityEngine
             m_keywords.Add(keyword);
         }
 
-        public void DisableKeyword(string keyword)
-        {
-            m_keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return m_keywords.Contains(keyword);
-        }
-
         public void SetOverrideTag(string tag, string val)
         {
             m_tags[tag] = val;
         }
 
-        public string GetTag(string tag, bool searchFallbacks)
-        {
-            string v;
-            return m_tags.TryGetValue(tag, out v) ? v : "";
-        }
     }
 }

@@ -16,18 +16,18 @@ namespace UnityEngine
         internal sealed class Invocation
         {
             public string Method;
-            public float Due;
+            public double Due;
             public float Repeat;
         }
 
         public void Invoke(string methodName, float time)
         {
-            m_invokes.Add(new Invocation { Method = methodName, Due = Time.time + Math.Max(0f, time), Repeat = -1f });
+            m_invokes.Add(new Invocation { Method = methodName, Due = Time.s_time + Math.Max(0f, time), Repeat = -1f });
         }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
-            m_invokes.Add(new Invocation { Method = methodName, Due = Time.time + Math.Max(0f, time), Repeat = repeatRate });
+            m_invokes.Add(new Invocation { Method = methodName, Due = Time.s_time + Math.Max(0f, time), Repeat = repeatRate });
         }
 
         public void CancelInvoke()
@@ -38,16 +38,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             m_invokes.RemoveAll(i => i.Method == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return m_invokes.Count > 0;
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return m_invokes.Exists(i => i.Method == methodName);
         }
 
         /// Runs the routine up to its first yield now, then on the frames that follow.
@@ -67,26 +57,6 @@ namespace UnityEngine
             m_coroutines.Add(c);
             c.Advance();
             return c;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.m_done = true;
-                m_coroutines.Remove(routine);
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in m_coroutines.ToArray())
-            {
-                if (c.m_root == routine)
-                {
-                    StopCoroutine(c);
-                }
-            }
         }
 
         public void StopAllCoroutines()

@@ -19,6 +19,8 @@ namespace UnityEngine
             this.w = w;
         }
 
+        private const float RadToDeg = (float)(180.0 / Math.PI);
+
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
         public Vector3 eulerAngles
@@ -163,7 +165,7 @@ namespace UnityEngine
                 ey = (float)Math.Atan2(-r.z, r.x);
                 ez = 0f;
             }
-            return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+            return new Vector3(Wrap(ex * RadToDeg), Wrap(ey * RadToDeg), Wrap(ez * RadToDeg));
         }
 
         private static float Wrap(float a)

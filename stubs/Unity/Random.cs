@@ -5,11 +5,6 @@ namespace UnityEngine
     {
         private static readonly System.Random s_random = new System.Random(12345);
 
-        public static float value
-        {
-            get { return (float)s_random.NextDouble(); }
-        }
-
         /// A float in [min, max].
         public static float Range(float min, float max)
         {

@@ -27,6 +27,18 @@ namespace TMPro
             set { m_text = value ?? string.Empty; }
         }
 
+        // The colour's alpha.
+        public float alpha
+        {
+            get { return color.a; }
+            set
+            {
+                Color c = color;
+                c.a = value;
+                color = c;
+            }
+        }
+
         public TMP_FontAsset font
         {
             get { return m_fontAsset; }

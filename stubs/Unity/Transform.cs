@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized]
         internal Transform m_parent;
@@ -47,19 +47,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.m_parent != null)
-                {
-                    t = t.m_parent;
-                }
-                return t;
-            }
-        }
-
         public int childCount
         {
             get { return m_children.Count; }
@@ -72,11 +59,6 @@ namespace UnityEngine
                 throw new UnityException("Transform child out of bounds");
             }
             return m_children[index];
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return m_children.ToArray().GetEnumerator();
         }
 
         public void SetParent(Transform p)
@@ -264,11 +246,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d)
         {
             return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return Quaternion.Inverse(rotation) * d;
         }
 
         public Matrix4x4 localToWorldMatrix

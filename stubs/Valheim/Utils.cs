@@ -12,5 +12,11 @@ public static class Utils
         return clone >= 0 ? name.Substring(0, clone) : name;
     }
 
+    public static float DistanceXZ(Vector3 a, Vector3 b)
+    {
+        float x = a.x - b.x, z = a.z - b.z;
+        return Mathf.Sqrt(x * x + z * z);
+    }
+
     public static Camera GetMainCamera() => Camera.main;
 }

@@ -14,4 +14,7 @@ public static class ZDOVars
     public static readonly int s_creator = "creator".GetStableHashCode();
     public static readonly int s_startTime = "StartTime".GetStableHashCode();
     public static readonly int s_enabled = "enabled".GetStableHashCode();
+    public static readonly int s_stack = "stack".GetStableHashCode();
+    public static readonly int s_quality = "quality".GetStableHashCode();
+    public static readonly int s_pickedUp = "pickedUp".GetStableHashCode();
 }

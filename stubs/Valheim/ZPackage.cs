@@ -19,6 +19,11 @@ public class ZPackage
         _stream.Position = 0;
     }
 
+    public ZPackage(string base64) : this(System.Convert.FromBase64String(base64))
+    {
+    }
+
+    public void Write(float value) => _writer.Write(value);
     public void Write(string value) => _writer.Write(value);
     public void Write(int value) => _writer.Write(value);
     public void Write(long value) => _writer.Write(value);
@@ -30,6 +35,7 @@ public class ZPackage
     }
 
     public string ReadString() => _reader.ReadString();
+    public float ReadSingle() => _reader.ReadSingle();
     public int ReadInt() => _reader.ReadInt32();
     public long ReadLong() => _reader.ReadInt64();
     public bool ReadBool() => _reader.ReadBoolean();
@@ -39,4 +45,5 @@ public class ZPackage
     public void SetPos(int pos) => _stream.Position = pos;
     public int Size() => (int)_stream.Length;
     public byte[] GetArray() => _stream.ToArray();
+    public string GetBase64() => System.Convert.ToBase64String(GetArray());
 }

@@ -1,7 +1,7 @@
 // Replacement for Jotunn: SynchronizationManager. PlayerIsAdmin is whether the server counts the
 // local player as an administrator (a run sets it). AddInitialSynchronization keeps, for each RPC,
-// the package a server sends to a client as it joins; no client joins in the stand-in world, so the
-// kept packages are only made when something asks for them.
+// the maker of the package a server sends to each client as it joins. No client joins in the
+// stand-in world, so the makers are kept and not called.
 using System;
 using System.Collections.Generic;
 using Jotunn.Entities;
