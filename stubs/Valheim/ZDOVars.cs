@@ -12,6 +12,8 @@ public static class ZDOVars
     public static readonly int s_inUse = "InUse".GetStableHashCode();
     public static readonly int s_items = "items".GetStableHashCode();
     public static readonly int s_creator = "creator".GetStableHashCode();
+    public static readonly int s_ammo = "ammo".GetStableHashCode();
+    public static readonly int s_ammoType = "ammoType".GetStableHashCode();
     public static readonly int s_startTime = "StartTime".GetStableHashCode();
     public static readonly int s_enabled = "enabled".GetStableHashCode();
     public static readonly int s_stack = "stack".GetStableHashCode();
