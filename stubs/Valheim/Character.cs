@@ -8,6 +8,7 @@ public class Character : MonoBehaviour
 
     protected ZNetView m_nview;
     protected bool m_dead;
+    public bool m_boss;
 
     protected virtual void Awake()
     {

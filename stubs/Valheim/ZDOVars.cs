@@ -18,5 +18,6 @@ public static class ZDOVars
     public static readonly int s_enabled = "enabled".GetStableHashCode();
     public static readonly int s_stack = "stack".GetStableHashCode();
     public static readonly int s_quality = "quality".GetStableHashCode();
+    public static readonly int s_picked = "picked".GetStableHashCode();
     public static readonly int s_pickedUp = "pickedUp".GetStableHashCode();
 }
