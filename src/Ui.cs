@@ -52,7 +52,7 @@ namespace LorsaVel.TIMS
 
         // A single line of Valheim text
         public static TMP_Text Label(Transform parent, Vector2 topLeft,
-            float width, float height, int size, TextAlignmentOptions align)
+            float width, float height, int size = 18, TextAlignmentOptions align = TextAlignmentOptions.Left)
         {
             TextMeshProUGUI text = Rect("Text", parent, topLeft, width, height)
                 .gameObject.AddComponent<TextMeshProUGUI>();
@@ -250,7 +250,7 @@ namespace LorsaVel.TIMS
         }
 
         // A sprite that never takes hits
-        public static Image Picture(Transform parent, Vector2 topLeft, float size, Sprite sprite)
+        public static Image Picture(Transform parent, Vector2 topLeft, float size, Sprite sprite = null)
         {
             Image image = Rect("Image", parent, topLeft, size, size)
                 .gameObject.AddComponent<Image>();

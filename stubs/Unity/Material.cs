@@ -30,6 +30,9 @@ namespace UnityEngine
         public Texture mainTexture { get; set; }
         public Color color { get; set; } = Color.white;
         public int renderQueue { get; set; }
+        public Vector2 mainTextureScale { get; set; } = Vector2.one;
+        public Vector2 mainTextureOffset { get; set; }
+        public string[] shaderKeywords => new List<string>(m_keywords).ToArray();
 
         public void SetFloat(string name, float value)
         {

@@ -8,8 +8,7 @@ public class Game : MonoBehaviour
     [Serializable]
     public class ItemConversion
     {
-        public ItemDrop m_from;
-        public ItemDrop m_to;
+        public ItemDrop m_result;
     }
 
     public static Game instance;

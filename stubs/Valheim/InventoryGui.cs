@@ -6,6 +6,8 @@ using UnityEngine.UI;
 public class InventoryGui : MonoBehaviour
 {
     public static InventoryGui instance;
+    public GameObject m_recipeElementPrefab;
+    public TMPro.TMP_Text m_recipeName;
     public RectTransform m_player;
     public RectTransform m_container;
     public TMP_Text m_containerName;

@@ -11,7 +11,7 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         public enum ItemType
         {
             None, Material, Consumable, OneHandedWeapon, Bow, Shield, Helmet, Chest, Ammo, Legs, Hands, Trophy,
-            TwoHandedWeapon, Torch, Misc, Shoulder, Utility, Tool, Attach, Fish, TwoHandedWeaponLeft, AmmoNonEquipable, Trinket
+            TwoHandedWeapon, Torch, Misc, Shoulder, Utility, Tool, Attach, Fish, TwoHandedWeaponLeft, AmmoNonEquipable, Trinket, Attach_Atgeir
         }
 
         [Serializable]

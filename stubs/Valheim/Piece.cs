@@ -12,6 +12,7 @@ public class Piece : MonoBehaviour
         public int m_amountPerLevel = 1;
         public int m_extraAmountOnlyOneIngredient;
         public bool m_recover = true;
+        public bool m_upgraderResource;
 
         /// <summary>The amount needed at a quality level: the base amount at level one, the per-level amount above it.</summary>
         public int GetAmount(int qualityLevel) => qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
@@ -40,6 +41,9 @@ public class Piece : MonoBehaviour
     public long GetCreator() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetLong(ZDOVars.s_creator, m_creator) : m_creator;
 
     public bool IsPlacedByPlayer() => GetCreator() != 0L;
+
+    /// <summary>The global key that lets this piece be built for free.</summary>
+    public GlobalKeys FreeBuildKey() => GlobalKeys.NoBuildCost;
 
     /// <summary>Drops the resources a destroyed piece gives back, at its position.</summary>
     public void DropResources()

@@ -8,42 +8,58 @@ public class Beehive : MonoBehaviour
     public ItemDrop m_honeyItem;
     public int m_maxHoney = 4;
     public float m_secPerUnit = 1200f;
-    public Transform m_spawnPoint;
-    protected ZNetView m_nview;
+    private ZNetView m_nview;
 
-    protected void Awake()
+    private void Awake()
     {
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null || m_nview.GetZDO() == null)
             return;
-        m_nview.Register("RPC_Extract", RPC_Extract);
+        m_nview.Register("RPC_Extract", (long caller) => Producer.Extract(this, m_nview, m_honeyItem));
         InvokeRepeating(nameof(Grow), m_secPerUnit, m_secPerUnit);
     }
 
-    protected ItemDrop Product => this is SapCollector tap ? tap.m_spawnItem : m_honeyItem;
-
-    private void Grow()
-    {
-        if (m_nview.IsOwner())
-            m_nview.GetZDO().Set(ZDOVars.s_level, Mathf.Min(m_nview.GetZDO().GetInt(ZDOVars.s_level) + 1, m_maxHoney));
-    }
-
-    private void RPC_Extract(long caller)
-    {
-        int level = m_nview.GetZDO().GetInt(ZDOVars.s_level);
-        if (!m_nview.IsOwner() || level <= 0 || Product == null)
-            return;
-        Transform at = m_spawnPoint ? m_spawnPoint : transform;
-        for (int made = 0; made < Game.instance.ScaleDrops(Product.m_itemData, level); made++)
-            Instantiate(Product.gameObject, at.position, Quaternion.identity);
-        m_nview.GetZDO().Set(ZDOVars.s_level, 0);
-    }
+    private void Grow() => Producer.Grow(m_nview, m_maxHoney);
 }
 
-/// <summary>Works as the beehive does, with its own product.</summary>
-public class SapCollector : Beehive
+public class SapCollector : MonoBehaviour
 {
     public ItemDrop m_spawnItem;
+    public int m_maxLevel = 10;
+    public float m_secPerUnit = 60f;
+    private ZNetView m_nview;
+
+    private void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        if (m_nview == null || m_nview.GetZDO() == null)
+            return;
+        m_nview.Register("RPC_Extract", (long caller) => Producer.Extract(this, m_nview, m_spawnItem));
+        InvokeRepeating(nameof(Grow), m_secPerUnit, m_secPerUnit);
+    }
+
+    private void Grow() => Producer.Grow(m_nview, m_maxLevel);
+}
+
+/// <summary>The filling up and emptying the beehive and the sap collector share.</summary>
+internal static class Producer
+{
+    public static void Grow(ZNetView view, int most)
+    {
+        if (view.IsOwner())
+            view.GetZDO().Set(ZDOVars.s_level, Mathf.Min(view.GetZDO().GetInt(ZDOVars.s_level) + 1, most));
+    }
+
+    /// <summary>Spawns the product once for each level reached, scaled by the world, and empties it.</summary>
+    public static void Extract(Component station, ZNetView view, ItemDrop product)
+    {
+        int level = view.GetZDO().GetInt(ZDOVars.s_level);
+        if (!view.IsOwner() || level <= 0 || product == null)
+            return;
+        for (int made = 0; made < Game.instance.ScaleDrops(product.m_itemData, level); made++)
+            Object.Instantiate(product.gameObject, station.transform.position + Vector3.up, Quaternion.identity);
+        view.GetZDO().Set(ZDOVars.s_level, 0);
+    }
 }
 
 public class Pickable : MonoBehaviour

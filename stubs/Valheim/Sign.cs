@@ -3,6 +3,6 @@ using UnityEngine;
 
 public class Sign : MonoBehaviour
 {
-    public TMPro.TMP_Text m_textWidget;
+    public TMPro.TextMeshProUGUI m_textWidget;
     public string m_name = "Sign";
 }

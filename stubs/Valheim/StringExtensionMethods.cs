@@ -1,4 +1,5 @@
-// Stand-in for the game: the stable string hash the game keys its saved values by (here FNV-1a).
+// Stand-in for the game: the stable string hash the game keys its saved values by (here FNV-1a),
+// and the removal of rich text tags.
 public static class StringExtensionMethods
 {
     public static int GetStableHashCode(this string text)
@@ -11,4 +12,6 @@ public static class StringExtensionMethods
             return (int)hash;
         }
     }
+
+    public static string RemoveRichTextTags(this string text) => System.Text.RegularExpressions.Regex.Replace(text, "<[^<>]*>", "");
 }

@@ -23,8 +23,8 @@ public class ZDOMan
 
     public void DestroyZDO(ZDO zdo) => _zdos.Remove(zdo.m_uid);
 
-    /// <summary>Sends a changed object to the peers; with no remote peers there is nothing to send.</summary>
-    public void ForceSendZDO(ZDOID id)
+    /// <summary>Sends an object to one peer; every peer here shares this store, so there is nothing to send.</summary>
+    public void ForceSendZDO(long peer, ZDOID id)
     {
     }
 }

@@ -30,6 +30,8 @@ public class ZNetView : MonoBehaviour
     public ZDO GetZDO() => m_zdo;
     public bool IsValid() => m_zdo != null;
     public bool IsOwner() => m_zdo != null && m_zdo.IsOwner();
+
+    public bool HasOwner() => m_zdo != null && m_zdo.GetOwner() != 0;
     public void ClaimOwnership() => m_zdo?.SetOwner(ZDOMan.GetSessionID());
 
     public void Register(string name, Action<long> handler) => _rpcs[name] = handler;
