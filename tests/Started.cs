@@ -1,0 +1,37 @@
+/*
+ * Every test starts from an empty scene with the plug-in loaded by the example's host code; the
+ * patches of an earlier test are taken out first, as a fresh game process would not hold them.
+ */
+using System.Linq;
+using Example;
+using HarmonyLib;
+using LorsaVel.TIMS;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public abstract class Started
+    {
+        protected readonly World World;
+
+        protected Started()
+        {
+            Frames.Reset();
+            new Harmony(TimsPlugin.Guid).UnpatchAll(TimsPlugin.Guid);
+            World = World.Build();
+        }
+
+        protected Inventory Bag => World.Player.GetInventory();
+
+        protected void Give(Inventory inventory, string item, int amount) =>
+            inventory.AddItem(item, amount, 1, 0, 0L, "");
+
+        protected int Count(Inventory inventory, string item) =>
+            inventory.CountItems("$item_" + item.ToLowerInvariant());
+
+        protected int InChests(string item) => World.Chests.Sum(chest => Count(chest.GetInventory(), item));
+    }
+}
