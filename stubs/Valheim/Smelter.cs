@@ -67,28 +67,7 @@ public class Smelter : MonoBehaviour
         return true;
     }
 
-    private bool OnAddFuel(Switch sw, Humanoid user, ItemDrop.ItemData item)
-    {
-        string fuel = m_fuelItem.m_itemData.m_shared.m_name;
-        if (item != null && item.m_shared.m_name != fuel)
-        {
-            user.Message(MessageHud.MessageType.Center, "$msg_wrongitem");
-            return false;
-        }
-        if (m_nview.GetZDO().GetFloat(ZDOVars.s_fuel) > m_maxFuel - 1)
-        {
-            user.Message(MessageHud.MessageType.Center, "$msg_itsfull");
-            return false;
-        }
-        if (!user.GetInventory().HaveItem(fuel))
-        {
-            user.Message(MessageHud.MessageType.Center, "$msg_donthaveany " + fuel);
-            return false;
-        }
-        user.GetInventory().RemoveItem(fuel, 1);
-        m_nview.InvokeRPC("RPC_AddFuel");
-        return true;
-    }
+    private bool OnAddFuel(Switch sw, Humanoid user, ItemDrop.ItemData item) => FuelSwitch.Add(m_nview, user, item, m_fuelItem, m_maxFuel);
 
     private void RPC_AddOre(long sender, string name, bool cheated)
     {
