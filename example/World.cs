@@ -61,6 +61,7 @@ namespace Example
             new GameObject("_ZNetScene").AddComponent<ZNetScene>();
             world.Database = new GameObject("_GameMain").AddComponent<ObjectDB>();
             new GameObject("Game").AddComponent<Game>();
+            new GameObject("_ZoneSystem").AddComponent<ZoneSystem>();
 
             // The host loads the plug-in before the world's objects wake.
             world.Plugin = new GameObject("BepInEx_Manager").AddComponent<TimsPlugin>();
@@ -91,12 +92,17 @@ namespace Example
             world.Chest(new Vector3(-4f, 0f, 0f));
 
             var smelter = new GameObject("smelter");
+            smelter.SetActive(false);
             smelter.transform.position = new Vector3(0f, 0f, 5f);
             smelter.AddComponent<ZNetView>();
             smelter.AddComponent<Piece>().SetCreator(PlayerId);
             world.Smelter = smelter.AddComponent<Smelter>();
             world.Smelter.m_fuelItem = coal.GetComponent<ItemDrop>();
             world.Smelter.m_conversion.Add(new Smelter.ItemConversion { m_from = ore.GetComponent<ItemDrop>(), m_to = bar.GetComponent<ItemDrop>() });
+            world.Smelter.m_addOreSwitch = Part<Switch>("add_ore", smelter.transform);
+            world.Smelter.m_addWoodSwitch = Part<Switch>("add_fuel", smelter.transform);
+            world.Smelter.m_emptyOreSwitch = Part<Switch>("empty", smelter.transform);
+            smelter.SetActive(true);
 
             var player = new GameObject("Player");
             player.AddComponent<ZNetView>();

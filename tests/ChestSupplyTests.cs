@@ -1,6 +1,7 @@
 // Jobs 1 to 4 and 23: the start, and base chests serving crafting, building and stations.
 using System.IO;
 using BepInEx;
+using HarmonyLib;
 using LorsaVel.TIMS;
 using UnityEngine;
 using Xunit;
@@ -52,6 +53,67 @@ namespace Tests
             {
                 TimsPlugin.CraftFromChests.Value = true;
             }
+        }
+    
+        [Fact]
+        public void PlacingTakesWhatTheBagLacksFromTheChests()
+        {
+            var wall = new GameObject("wood_wall");
+            wall.transform.SetParent(World.Prefabs.transform, false);
+            wall.AddComponent<ZNetView>();
+            Piece piece = wall.AddComponent<Piece>();
+            piece.m_resources = new[] { new Piece.Requirement { m_resItem = World.Database.GetItemPrefab("Stone").GetComponent<ItemDrop>(), m_amount = 10 } };
+            Give(Bag, "Stone", 4);
+            Give(World.Chests[1].GetInventory(), "Stone", 20);
+            Frames.Run(3);
+
+            Assert.True((bool)AccessTools.Method(typeof(Player), "TryPlacePiece").Invoke(World.Player, new object[] { piece }));
+            Assert.Equal(0, Count(Bag, "Stone"));
+            Assert.Equal(14, InChests("Stone"));
+        }
+
+        [Fact]
+        public void TheAlternateUseLoadsTheSmelterFromTheBagAndTheChests()
+        {
+            Give(Bag, "CopperOre", 5);
+            Give(World.Chests[0].GetInventory(), "CopperOre", 3);
+            Give(World.Chests[1].GetInventory(), "Coal", 20);
+            Frames.Run(3);
+
+            Use(World.Smelter.m_addOreSwitch);
+            Use(World.Smelter.m_addWoodSwitch);
+
+            ZDO save = World.Smelter.GetComponent<ZNetView>().GetZDO();
+            Assert.Equal(8, save.GetInt(ZDOVars.s_queued));
+            Assert.Equal(10f, save.GetFloat(ZDOVars.s_fuel));
+            Assert.Equal(0, Count(Bag, "CopperOre") + InChests("CopperOre"));
+            Assert.Equal(10, InChests("Coal"));
+        }
+
+        private void Use(Switch target)
+        {
+            AccessTools.Method(typeof(Player), "Interact").Invoke(World.Player, new object[] { target.gameObject, false, true });
+            Frames.Run(60);
+        }
+
+        [Fact]
+        public void AWardOfAnotherPlayerKeepsItsChestsOutUntilItAdmitsThePlayer()
+        {
+            var post = new GameObject("guard_stone");
+            post.transform.position = World.Chests[1].transform.position;
+            post.AddComponent<ZNetView>();
+            post.AddComponent<Piece>().SetCreator(2L);
+            PrivateArea ward = post.AddComponent<PrivateArea>();
+            ward.m_radius = 2f;
+            ward.SetEnabled(true);
+            Give(Bag, "Wood", 10);
+            Give(World.Chests[1].GetInventory(), "Wood", 30);
+            Frames.Run(3);
+            Assert.False(World.Player.HaveRequirements(Club, false, 1));
+
+            ward.AddPermitted(Example.World.PlayerId, "Builder");
+            Frames.Run(60);
+            Assert.True(World.Player.HaveRequirements(Club, false, 1));
         }
     }
 }
