@@ -34,6 +34,7 @@ namespace Example
             drop.m_itemData.m_shared.m_maxStackSize = maxStack;
             drop.m_itemData.m_shared.m_weight = weight;
             drop.m_itemData.m_shared.m_itemType = type;
+            drop.m_itemData.m_shared.m_icons = new[] { Sprite.Create(new Texture2D(32, 32), new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f)) };
             drop.m_itemData.m_dropPrefab = prefab;
             Database.m_items.Add(prefab);
             ZNetScene.instance.m_prefabs.Add(prefab);

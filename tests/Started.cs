@@ -32,6 +32,18 @@ namespace Tests
         protected int Count(Inventory inventory, string item) =>
             inventory.CountItems("$item_" + item.ToLowerInvariant());
 
+        protected ItemDrop Drop(string item, int amount, Vector3 at) =>
+            ItemDrop.DropItem(World.Database.GetItemPrefab(item).GetComponent<ItemDrop>().m_itemData, amount, at, Quaternion.identity);
+
+        protected void FillUp(Inventory inventory, string item)
+        {
+            while (inventory.HaveEmptySlot())
+                Give(inventory, item, 50);
+            inventory.GetAllItems().ForEach(stack => stack.m_stack = stack.m_shared.m_maxStackSize);
+        }
+
+        protected ZDO Save(Container chest) => chest.GetComponent<ZNetView>().GetZDO();
+
         protected int InChests(string item) => World.Chests.Sum(chest => Count(chest.GetInventory(), item));
     }
 }

@@ -91,6 +91,8 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         if (m_itemData.m_dropPrefab == null)
             m_itemData.m_dropPrefab = gameObject;
         s_instances.Add(this);
+        if (m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetLong(ZDOVars.s_spawnTime) == 0L)
+            m_nview.GetZDO().Set(ZDOVars.s_spawnTime, ZNet.instance.GetTime().Ticks);
         Save();
     }
 
