@@ -56,6 +56,15 @@ namespace Tests
         }
     
         [Fact]
+        public void AChestBeyondTheWorkbenchesAreaIsNotUsed()
+        {
+            Give(Bag, "Wood", 10);
+            Give(World.Chest(new Vector3(60f, 0f, 0f)).GetInventory(), "Wood", 30);
+            Frames.Run(3);
+            Assert.False(World.Player.HaveRequirements(Club, false, 1));
+        }
+
+        [Fact]
         public void PlacingTakesWhatTheBagLacksFromTheChests()
         {
             var wall = new GameObject("wood_wall");
