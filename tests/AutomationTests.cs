@@ -103,12 +103,5 @@ namespace Tests
             Assert.True(voided == null);
             Assert.Equal(stored, InChests("Wood"));
         }
-
-        private ItemDrop.ItemData Item(string name, int amount)
-        {
-            ItemDrop.ItemData item = World.Database.GetItemPrefab(name).GetComponent<ItemDrop>().m_itemData.Clone();
-            item.m_stack = amount;
-            return item;
-        }
     }
 }

@@ -42,6 +42,13 @@ namespace Tests
             inventory.GetAllItems().ForEach(stack => stack.m_stack = stack.m_shared.m_maxStackSize);
         }
 
+        protected ItemDrop.ItemData Item(string name, int amount)
+        {
+            ItemDrop.ItemData item = World.Database.GetItemPrefab(name).GetComponent<ItemDrop>().m_itemData.Clone();
+            item.m_stack = amount;
+            return item;
+        }
+
         protected ZDO Save(Container chest) => chest.GetComponent<ZNetView>().GetZDO();
 
         protected int InChests(string item) => World.Chests.Sum(chest => Count(chest.GetInventory(), item));

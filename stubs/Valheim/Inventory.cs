@@ -244,12 +244,23 @@ public class Inventory
         return true;
     }
 
-    /// <summary>Moves a whole item from another inventory here.</summary>
+    /// <summary>Moves an item from another inventory here; what does not fit stays behind.</summary>
     public void MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item)
     {
-        if (!CanAddItem(item) || !fromInventory.m_inventory.Remove(item))
+        if (!fromInventory.ContainsItem(item) || !CanAddItem(item, 1))
             return;
-        AddItem(item);
+        if (CanAddItem(item))
+        {
+            fromInventory.m_inventory.Remove(item);
+            AddItem(item);
+        }
+        else
+        {
+            ItemDrop.ItemData part = item.Clone();
+            part.m_stack = FindFreeStackSpace(item.m_shared.m_name, item.m_worldLevel);
+            item.m_stack -= part.m_stack;
+            AddItem(part);
+        }
         fromInventory.Changed();
     }
 

@@ -1,0 +1,49 @@
+// Jobs 10 and 16 to 19: what the plug-in does with the player's bag.
+using System.Linq;
+using LorsaVel.TIMS;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class BagTests : Started
+    {
+        [Fact]
+        public void QuickSortPutsLooseItemsIntoTheChestsThatHoldThem()
+        {
+            Give(World.Chests[0].GetInventory(), "Wood", 1);
+            Give(World.Chests[1].GetInventory(), "Stone", 1);
+            Bag.AddItem(Item("Wood", 10), new Vector2i(0, 1));
+            Bag.AddItem(Item("Stone", 5), new Vector2i(1, 1));
+            Bag.AddItem(Item("CopperOre", 3), new Vector2i(2, 1));
+            Bag.AddItem(Item("Stone", 4), new Vector2i(3, 0));
+            Input.Press(KeyCode.Period);
+            Frames.Run(30);
+
+            Assert.Equal(11, Count(World.Chests[0].GetInventory(), "Wood"));
+            Assert.Equal(6, Count(World.Chests[1].GetInventory(), "Stone"));
+            Assert.Equal(new[] { "$item_copperore", "$item_stone" }, Bag.GetAllItems().Select(item => item.m_shared.m_name).OrderBy(name => name));
+            Assert.Equal("Sorted 15 items into 2 chests", MessageHud.instance.m_lastMessage);
+        }
+
+        [Fact]
+        public void WhatTheBestChestHasNoRoomForGoesToTheNextAndTheRestToVoid()
+        {
+            Inventory near = World.Chests[0].GetInventory();
+            FillUp(near, "Wood");
+            near.RemoveItem(near.GetItemAt(0, 0));
+            near.AddItem(Item("Stone", 40), new Vector2i(0, 0));
+            Supplies.SetUsed(Save(World.Chests[0]), Use.Void, true);
+            Give(World.Chests[1].GetInventory(), "Stone", 1);
+            Bag.AddItem(Item("Stone", 30), new Vector2i(0, 1));
+            Bag.AddItem(Item("Wood", 7), new Vector2i(1, 1));
+            Input.Press(KeyCode.Period);
+            Frames.Run(30);
+
+            Assert.Equal(50, Count(near, "Stone"));
+            Assert.Equal(21, Count(World.Chests[1].GetInventory(), "Stone"));
+            Assert.Equal(0, Bag.NrOfItems());
+            Assert.Equal("Sorted 30 items into 2 chests\nDeleted 7 item_wood", MessageHud.instance.m_lastMessage);
+        }
+    }
+}
