@@ -45,5 +45,41 @@ namespace Tests
             Assert.Equal(0, Bag.NrOfItems());
             Assert.Equal("Sorted 30 items into 2 chests\nDeleted 7 item_wood", MessageHud.instance.m_lastMessage);
         }
+
+        [Fact]
+        public void AFillSlotIsToppedUpFromTheBagThenFromAChestAndTinted()
+        {
+            Bag.AddItem(Item("Wood", 10), new Vector2i(0, 3));
+            BagSlots.SetMark(World.Player, new Vector2i(0, 3), SlotMark.Fill);
+            Bag.AddItem(Item("Wood", 30), new Vector2i(0, 1));
+            ZDO save = Save(World.Chests[1]);
+            Supplies.SetUsed(save, Use.Refill, true);
+            Stations.Choose(save, Use.Refill, "Player", true);
+            Give(World.Chests[1].GetInventory(), "Wood", 20);
+            Frames.Run(60);
+
+            Assert.Equal(50, Bag.GetItemAt(0, 3).m_stack);
+            Assert.Null(Bag.GetItemAt(0, 1));
+            Assert.Equal(10, Count(World.Chests[1].GetInventory(), "Wood"));
+
+            InventoryGui.instance.Show(null);
+            Frames.Step();
+            Transform slot = InventoryGui.instance.m_playerGrid.m_gridRoot.GetChild(3 * 8);
+            Assert.True(slot.Find("TIMS mark").GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.False(slot.parent.GetChild(2 * 8).Find("TIMS mark").GetComponent<UnityEngine.UI.Image>().enabled);
+        }
+
+        [Fact]
+        public void AnEmptyFillSlotTakesOnlyTheItemItWaitsFor()
+        {
+            Bag.AddItem(Item("Wood", 10), new Vector2i(0, 3));
+            BagSlots.SetMark(World.Player, new Vector2i(0, 3), SlotMark.Fill);
+            Bag.RemoveItem(Bag.GetItemAt(0, 3));
+            Give(Bag, "Stone", 5);
+            Assert.Null(Bag.GetItemAt(0, 3));
+
+            Give(Bag, "Wood", 5);
+            Assert.Equal("$item_wood", Bag.GetItemAt(0, 3).m_shared.m_name);
+        }
     }
 }
