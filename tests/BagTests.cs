@@ -81,5 +81,21 @@ namespace Tests
             Give(Bag, "Wood", 5);
             Assert.Equal("$item_wood", Bag.GetItemAt(0, 3).m_shared.m_name);
         }
+
+        [Fact]
+        public void TheBagsLooseItemsAreMergedAndOrderedASecondAfterAChange()
+        {
+            Bag.AddItem(Item("Copper", 2), new Vector2i(3, 0));
+            Bag.AddItem(Item("Stone", 5), new Vector2i(4, 2));
+            Bag.AddItem(Item("Wood", 30), new Vector2i(2, 1));
+            BagSort.Set(World.Player, SortBy.Quantity, false);
+            Bag.AddItem(Item("Wood", 15), new Vector2i(3, 3));
+            Frames.Run(12);
+
+            Assert.Equal(3, Bag.NrOfItems());
+            Assert.Equal("$item_copper", Bag.GetItemAt(3, 0).m_shared.m_name);
+            Assert.Equal(45, Bag.GetItemAt(0, 1).m_stack);
+            Assert.Equal("$item_stone", Bag.GetItemAt(1, 1).m_shared.m_name);
+        }
     }
 }
