@@ -97,5 +97,25 @@ namespace Tests
             Assert.Equal(45, Bag.GetItemAt(0, 1).m_stack);
             Assert.Equal("$item_stone", Bag.GetItemAt(1, 1).m_shared.m_name);
         }
+
+        [Fact]
+        public void MarkedItemsAreLeftOrDeletedWhenWalkedOver()
+        {
+            ChestFilter leave = LeftBehind.Load(World.Player);
+            Node stone = ItemTree.Current.Find("Stone");
+            leave.Set(ItemTree.Current.Find("Wood"), true);
+            leave.Set(stone, true);
+            LeftBehind.Save(World.Player, leave);
+            LeftBehind.SetDeleted(World.Player, stone, true);
+            ItemDrop wood = Drop("Wood", 3, new Vector3(0.5f, 0f, 0.5f));
+            ItemDrop rock = Drop("Stone", 4, new Vector3(-0.5f, 0f, 0.5f));
+            Drop("Copper", 2, new Vector3(0.5f, 0f, -0.5f));
+            Frames.Run(10);
+
+            Assert.False(wood == null);
+            Assert.True(rock == null);
+            Assert.Equal(0, Count(Bag, "Wood") + Count(Bag, "Stone"));
+            Assert.Equal(2, Count(Bag, "Copper"));
+        }
     }
 }
