@@ -117,5 +117,55 @@ namespace Tests
             Assert.Equal(0, Count(Bag, "Wood") + Count(Bag, "Stone"));
             Assert.Equal(2, Count(Bag, "Copper"));
         }
+
+        [Fact]
+        public void TheTrashCanDeletesWhatIsMoveClickedIntoItOnEmpty()
+        {
+            Bag.AddItem(Item("Wood", 10), new Vector2i(0, 1));
+            Transform trash = OpenTrash();
+            Click(0, 1);
+            Assert.Equal(0, Count(Bag, "Wood"));
+
+            Buttons(trash).Single(button => button.name == InventoryGui.instance.m_stackAllButton.name).onClick.Invoke();
+            Assert.Equal("Deleted 10 item_wood", MessageHud.instance.m_lastMessage);
+            Assert.False(trash.gameObject.activeSelf);
+            InventoryGui.instance.Hide();
+            Assert.Equal(0, Count(Bag, "Wood"));
+        }
+
+        [Fact]
+        public void TheTrashCanGivesItsItemsBackWhenTheInventoryCloses()
+        {
+            Bag.AddItem(Item("Wood", 10), new Vector2i(0, 1));
+            Bag.AddItem(Item("Stone", 5), new Vector2i(1, 1));
+            OpenTrash();
+            Click(0, 1);
+            Click(1, 1);
+            Bag.AddItem(Item("Copper", 1), new Vector2i(1, 1));
+            InventoryGui.instance.Hide();
+
+            Assert.Equal(10, Bag.GetItemAt(0, 1).m_stack);
+            Assert.Equal(5, Count(Bag, "Stone"));
+            Assert.Equal("$item_copper", Bag.GetItemAt(1, 1).m_shared.m_name);
+        }
+
+        private Transform OpenTrash()
+        {
+            InventoryGui gui = InventoryGui.instance;
+            gui.Show(null);
+            Frames.Step();
+            Buttons(gui.m_player).Single(button => button.name == "TIMS trash can").onClick.Invoke();
+            return gui.m_container.parent.Find("TIMS trash");
+        }
+
+        private static UnityEngine.UI.Button[] Buttons(Transform under) => under.GetComponentsInChildren<UnityEngine.UI.Button>(true);
+
+        private static void Click(int x, int y)
+        {
+            Input.Press(KeyCode.LeftControl);
+            UIInputHandler slot = InventoryGui.instance.m_playerGrid.m_gridRoot.GetChild(y * 8 + x).GetComponentInChildren<UIInputHandler>(true);
+            slot.m_onLeftDown(slot);
+            Input.Release(KeyCode.LeftControl);
+        }
     }
 }
