@@ -159,13 +159,5 @@ namespace Tests
         }
 
         private static UnityEngine.UI.Button[] Buttons(Transform under) => under.GetComponentsInChildren<UnityEngine.UI.Button>(true);
-
-        private static void Click(int x, int y)
-        {
-            Input.Press(KeyCode.LeftControl);
-            UIInputHandler slot = InventoryGui.instance.m_playerGrid.m_gridRoot.GetChild(y * 8 + x).GetComponentInChildren<UIInputHandler>(true);
-            slot.m_onLeftDown(slot);
-            Input.Release(KeyCode.LeftControl);
-        }
     }
 }

@@ -52,5 +52,13 @@ namespace Tests
         protected ZDO Save(Container chest) => chest.GetComponent<ZNetView>().GetZDO();
 
         protected int InChests(string item) => World.Chests.Sum(chest => Count(chest.GetInventory(), item));
+
+        protected static void Click(int x, int y)
+        {
+            Input.Press(KeyCode.LeftControl);
+            UIInputHandler slot = InventoryGui.instance.m_playerGrid.m_gridRoot.GetChild(y * 8 + x).GetComponentInChildren<UIInputHandler>(true);
+            slot.m_onLeftDown(slot);
+            Input.Release(KeyCode.LeftControl);
+        }
     }
 }
