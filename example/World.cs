@@ -137,6 +137,7 @@ namespace Example
         {
             var root = new GameObject("InventoryGui", typeof(RectTransform));
             root.SetActive(false);
+            root.transform.SetParent(new GameObject("IngameGui", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler)).transform, false);
             var gui = root.AddComponent<InventoryGui>();
 
             var element = Part<InventoryElement>("InventoryElement", Prefabs.transform);
@@ -156,6 +157,9 @@ namespace Example
             element.m_selected = Part<RectTransform>("selected", slot).gameObject;
             Part<TMPro.TextMeshProUGUI>("binding", slot);
 
+            gui.m_recipeElementPrefab = Part<RectTransform>("RecipeElement", Prefabs.transform).gameObject;
+            Part<TMPro.TextMeshProUGUI>("name", gui.m_recipeElementPrefab.transform).font = new TMPro.TMP_FontAsset();
+            gui.m_recipeName = Part<TMPro.TextMeshProUGUI>("RecipeName", root.transform);
             gui.m_player = Part<RectTransform>("Player", root.transform);
             gui.m_player.sizeDelta = new Vector2(600f, 300f);
             Part<Image>("Bkg", gui.m_player);

@@ -157,7 +157,5 @@ namespace Tests
             Buttons(gui.m_player).Single(button => button.name == "TIMS trash can").onClick.Invoke();
             return gui.m_container.parent.Find("TIMS trash");
         }
-
-        private static UnityEngine.UI.Button[] Buttons(Transform under) => under.GetComponentsInChildren<UnityEngine.UI.Button>(true);
     }
 }

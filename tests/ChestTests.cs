@@ -1,4 +1,5 @@
 // Jobs 11 to 14 and 24: chest rules, the chest screens, labels and icons, names by other players.
+using System.Collections.Generic;
 using System.Linq;
 using LorsaVel.TIMS;
 using UnityEngine;
@@ -48,6 +49,57 @@ namespace Tests
         }
 
         [Fact]
+        public void TheGearOpensTheAcceptsPageWhereRowsSearchAndClearsWriteTheFilter()
+        {
+            Container chest = World.Chests[0];
+            InventoryGui.instance.Show(chest);
+            Frames.Step();
+            Buttons(InventoryGui.instance.m_stackAllButton.transform.parent).Single(button => button.name == "TIMS gear").onClick.Invoke();
+            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            Frames.Step();
+
+            Press(Rows(screen, 0).Single(row => row.Data.Node.Name == "Misc").GetComponentInChildren<RowBox>());
+            Assert.Equal("3/3", Rows(screen, 0).Single(row => row.Data.Node.Name == "Misc").Data.Note);
+            Assert.True(ChestFilter.Load(Save(chest)).Takes(ItemTree.Current.Find("Stone"), ItemTree.Current.Categories));
+            Assert.False(ChestFilter.Load(Save(chest)).Takes(ItemTree.Current.Find("Wood"), ItemTree.Current.Categories));
+
+            screen.GetComponentInChildren<TMPro.TMP_InputField>().text = "coper";
+            Assert.Equal(new[] { "item_copper", "item_copperore" }, Rows(screen, 1).Select(row => row.Data.Node.Name));
+            Buttons(screen.transform).Single(button => Label(button) == "Clear").onClick.Invoke();
+            Assert.False(ChestFilter.Load(Save(chest)).IsTicked(ItemTree.Current.Find("Copper")));
+            Assert.True(ChestFilter.Load(Save(chest)).IsTicked(ItemTree.Current.Find("Stone")));
+
+            Buttons(screen.transform).Single(button => Label(button) == "Clear All").onClick.Invoke();
+            Assert.True(ChestFilter.Load(Save(chest)).IsEmpty);
+            Buttons(screen.transform).First(button => Label(button) == "Apply").onClick.Invoke();
+            Assert.False(screen.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheAcceptsPageClosesWithTheInventory()
+        {
+            InventoryGui.instance.Show(World.Chests[0]);
+            Frames.Step();
+            Buttons(InventoryGui.instance.m_stackAllButton.transform.parent).Single(button => button.name == "TIMS gear").onClick.Invoke();
+            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            InventoryGui.instance.Hide();
+            Frames.Step();
+
+            Assert.False(screen.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void SearchRanksWholeWordsFirstAndTriesNearSpellingsOnlyWhenNothingFits()
+        {
+            var lines = new[] { ("Copperore", "Misc"), ("Copper", "Misc"), ("Bronze", "Metals"), ("Stone", "Copper Mine") }
+                .Select(line => new KeyValuePair<string, string>(line.Item1, line.Item2)).ToList();
+
+            Assert.Equal(new[] { 1, 0, 3 }, ItemSearch.Find("copper", lines));
+            Assert.Equal(new[] { 2 }, ItemSearch.Find("bronse", lines));
+            Assert.Empty(ItemSearch.Find("brn", lines));
+        }
+
+        [Fact]
         public void AFiltersAnswerComesFromTheNearestChoiceAboveANode()
         {
             ItemTree tree = ItemTree.Current;
@@ -68,5 +120,13 @@ namespace Tests
             filter.Set(ItemTree.Current.Find(item), true);
             filter.Save(Save(chest));
         }
+
+        private static Row[] Rows(ChestScreen screen, int list) =>
+            screen.GetComponentsInChildren<RowList>()[list].GetComponentsInChildren<Row>().Where(row => row.gameObject.activeSelf).ToArray();
+
+        private static void Press(UnityEngine.EventSystems.IPointerClickHandler part) =>
+            part.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+
+        private static string Label(UnityEngine.UI.Button button) => button.GetComponentInChildren<TMPro.TMP_Text>(true)?.text;
     }
 }

@@ -60,5 +60,7 @@ namespace Tests
             slot.m_onLeftDown(slot);
             Input.Release(KeyCode.LeftControl);
         }
+
+        protected static UnityEngine.UI.Button[] Buttons(Transform under) => under.GetComponentsInChildren<UnityEngine.UI.Button>(true);
     }
 }
