@@ -96,7 +96,11 @@ namespace Example
             smelter.SetActive(false);
             smelter.transform.position = new Vector3(0f, 0f, 5f);
             smelter.AddComponent<ZNetView>();
-            smelter.AddComponent<Piece>().SetCreator(PlayerId);
+            var furnace = smelter.AddComponent<Piece>();
+            furnace.SetCreator(PlayerId);
+            furnace.m_name = "$piece_smelter";
+            furnace.m_icon = Sprite.Create(new Texture2D(32, 32), new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f));
+            ZNetScene.instance.m_prefabs.Add(smelter);
             world.Smelter = smelter.AddComponent<Smelter>();
             world.Smelter.m_fuelItem = coal.GetComponent<ItemDrop>();
             world.Smelter.m_conversion.Add(new Smelter.ItemConversion { m_from = ore.GetComponent<ItemDrop>(), m_to = bar.GetComponent<ItemDrop>() });

@@ -58,16 +58,16 @@ namespace Tests
             ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
             Frames.Step();
 
-            Press(Rows(screen, 0).Single(row => row.Data.Node.Name == "Misc").GetComponentInChildren<RowBox>());
-            Assert.Equal("3/3", Rows(screen, 0).Single(row => row.Data.Node.Name == "Misc").Data.Note);
-            Assert.True(ChestFilter.Load(Save(chest)).Takes(ItemTree.Current.Find("Stone"), ItemTree.Current.Categories));
+            Press(Rows(screen, 0).Single(row => row.Data.Node.Name == "Minerals").GetComponentInChildren<RowBox>());
+            Assert.Equal("2/2", Rows(screen, 0).Single(row => row.Data.Node.Name == "Minerals").Data.Note);
+            Assert.True(ChestFilter.Load(Save(chest)).Takes(ItemTree.Current.Find("Coal"), ItemTree.Current.Categories));
             Assert.False(ChestFilter.Load(Save(chest)).Takes(ItemTree.Current.Find("Wood"), ItemTree.Current.Categories));
 
             screen.GetComponentInChildren<TMPro.TMP_InputField>().text = "coper";
-            Assert.Equal(new[] { "item_copper", "item_copperore" }, Rows(screen, 1).Select(row => row.Data.Node.Name));
+            Assert.Equal(new[] { "item_copperore", "item_copper" }, Rows(screen, 1).Select(row => row.Data.Node.Name));
             Buttons(screen.transform).Single(button => Label(button) == "Clear").onClick.Invoke();
-            Assert.False(ChestFilter.Load(Save(chest)).IsTicked(ItemTree.Current.Find("Copper")));
-            Assert.True(ChestFilter.Load(Save(chest)).IsTicked(ItemTree.Current.Find("Stone")));
+            Assert.False(ChestFilter.Load(Save(chest)).IsTicked(ItemTree.Current.Find("CopperOre")));
+            Assert.True(ChestFilter.Load(Save(chest)).IsTicked(ItemTree.Current.Find("Coal")));
 
             Buttons(screen.transform).Single(button => Label(button) == "Clear All").onClick.Invoke();
             Assert.True(ChestFilter.Load(Save(chest)).IsEmpty);
@@ -89,6 +89,47 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSettingsPageSavesNameIconUsesStationsAndSortOnTheChest()
+        {
+            Container chest = World.Chests[0];
+            ZDO save = Save(chest);
+            Accept(chest, "Coal");
+            Accept(chest, "Wood");
+            ChestScreen screen = OpenSettings(chest);
+            Transform page = screen.transform.Find("Root/Settings");
+
+            TMPro.TMP_InputField name = page.Find("Name").GetComponentInChildren<TMPro.TMP_InputField>();
+            Assert.Equal('\0', name.onValidateInput(name.text, 0, '$'));
+            name.text = " Fuel <b>box</b> ";
+            Buttons(page).Single(button => button.name == "Show on chest").onClick.Invoke();
+            Buttons(page).Single(button => Label(button) == "Left").onClick.Invoke();
+            IconCell[] icons = page.Find("Icon").GetComponentsInChildren<IconCell>();
+            Assert.Equal(2, icons.Length);
+            Press(icons[0]);
+            Buttons(page).Single(button => button.name == "Auto Refill").onClick.Invoke();
+            Press(page.Find("Uses/Refill stations").GetComponentsInChildren<IconCell>()
+                .Single(cell => cell.GetComponentsInChildren<UnityEngine.UI.Image>()[1].sprite == World.Smelter.GetComponent<Piece>().m_icon));
+            Buttons(page).First(button => Label(button) == "Nothing").onClick.Invoke();
+            Buttons(page).Single(button => button.name == "Quantity").onClick.Invoke();
+            Buttons(page).Single(button => Label(button) == "High to low").onClick.Invoke();
+
+            Assert.Equal("Fuel <b>box</b>", ChestLabel.GetName(save));
+            Assert.True(ChestLabel.ShowsName(save));
+            Assert.Equal(ChestSide.Left, ChestLabel.GetSide(save));
+            Assert.Equal(ItemTree.Current.Find("Coal"), ChestLabel.GetIcon(save));
+            Assert.True(Supplies.IsUsed(chest, save, Use.Refill));
+            Assert.Contains("smelter", Stations.Chosen(save, Use.Refill));
+            Assert.Equal(SortBy.Quantity, AutoSort.Get(save));
+            Assert.True(AutoSort.IsUp(save));
+
+            Buttons(page.parent).Last(button => Label(button) == "Apply").onClick.Invoke();
+            OpenSettings(chest);
+            Assert.Equal("Fuel <b>box</b>", name.text);
+            Assert.True(Buttons(page).Single(button => button.name == "Show on chest").GetComponentsInChildren<UnityEngine.UI.Image>().Last().enabled);
+            Assert.Equal("Low to high", Label(Buttons(page).Single(button => Label(button).EndsWith(" high"))));
+        }
+
+        [Fact]
         public void SearchRanksWholeWordsFirstAndTriesNearSpellingsOnlyWhenNothingFits()
         {
             var lines = new[] { ("Copperore", "Misc"), ("Copper", "Misc"), ("Bronze", "Metals"), ("Stone", "Copper Mine") }
@@ -104,14 +145,14 @@ namespace Tests
         {
             ItemTree tree = ItemTree.Current;
             ChestFilter filter = ChestFilter.Parse("");
-            filter.Set(tree.Categories.Single(category => category.Key == ChestFilter.CategoryKey("Misc")), true);
-            filter.Set(tree.Find("Stone"), false);
+            filter.Set(tree.Categories.Single(category => category.Key == ChestFilter.CategoryKey("Minerals")), true);
+            filter.Set(tree.Find("Coal"), false);
 
             Assert.True(filter.Takes(tree.Find("CopperOre"), tree.Categories));
-            Assert.False(filter.Takes(tree.Find("Stone"), tree.Categories));
+            Assert.False(filter.Takes(tree.Find("Coal"), tree.Categories));
             Assert.False(filter.Takes(tree.Find("Wood"), tree.Categories));
-            filter.Set(tree.Find("Stone"), true);
-            Assert.Equal("+" + ChestFilter.CategoryKey("Misc"), filter.ToString());
+            filter.Set(tree.Find("Coal"), true);
+            Assert.Equal("+" + ChestFilter.CategoryKey("Minerals"), filter.ToString());
         }
 
         private void Accept(Container chest, string item)
@@ -128,5 +169,15 @@ namespace Tests
             part.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
 
         private static string Label(UnityEngine.UI.Button button) => button.GetComponentInChildren<TMPro.TMP_Text>(true)?.text;
+
+        private ChestScreen OpenSettings(Container chest)
+        {
+            InventoryGui.instance.Show(chest);
+            Frames.Step();
+            Buttons(InventoryGui.instance.m_stackAllButton.transform.parent).Single(button => button.name == "TIMS gear").onClick.Invoke();
+            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            Buttons(screen.transform.Find("Root/Accepts")).First(button => Label(button) == "").onClick.Invoke();
+            return screen;
+        }
     }
 }
