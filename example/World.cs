@@ -109,6 +109,13 @@ namespace Example
             world.Smelter.m_emptyOreSwitch = Part<Switch>("empty", smelter.transform);
             smelter.SetActive(true);
 
+            var sign = new GameObject("sign");
+            sign.transform.SetParent(world.Prefabs.transform, false);
+            sign.AddComponent<Sign>().m_textWidget = Part<TMPro.TextMeshProUGUI>("Text", sign.transform);
+            sign.GetComponent<Sign>().m_textWidget.font = new TMPro.TMP_FontAsset();
+            ZNetScene.instance.m_prefabs.Add(sign);
+            new GameObject("Main Camera").AddComponent<Camera>().transform.position = new Vector3(0f, 2f, -3f);
+
             var player = new GameObject("Player");
             player.AddComponent<ZNetView>();
             world.Player = player.AddComponent<Player>();

@@ -130,6 +130,33 @@ namespace Tests
         }
 
         [Fact]
+        public void AChestWithAnIconAndAShownNameGetsABoardAndASignOnTheChosenSide()
+        {
+            Container chest = World.Chests[0];
+            ZDO save = Save(chest);
+            Accept(chest, "Wood");
+            ChestLabel.SetIcon(save, ItemTree.Current.Find("Wood"));
+            ChestLabel.SetName(save, "Logs");
+            ChestLabel.SetShowsName(save, true);
+            ChestLabel.SetSide(save, ChestSide.Left);
+            Frames.Run(12);
+
+            Transform board = chest.transform.Find(ChestBoard.Name);
+            Transform sign = chest.transform.Find("TIMS name");
+            Assert.True(board.gameObject.activeSelf);
+            Assert.NotNull(board.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.True(board.position.x > chest.transform.position.x);
+            Assert.Equal("Logs", sign.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.True(sign.gameObject.activeSelf);
+
+            ChestLabel.SetShowsName(save, false);
+            ChestLabel.SetIcon(save, null);
+            Frames.Run(6);
+            Assert.False(board.gameObject.activeSelf);
+            Assert.False(sign.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void SearchRanksWholeWordsFirstAndTriesNearSpellingsOnlyWhenNothingFits()
         {
             var lines = new[] { ("Copperore", "Misc"), ("Copper", "Misc"), ("Bronze", "Metals"), ("Stone", "Copper Mine") }
