@@ -35,6 +35,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AWholeStackDraggedOutAndDroppedOnARefusedItemIsNotSwapped()
+        {
+            Container chest = World.Chests[0];
+            Accept(chest, "Wood");
+            chest.GetInventory().AddItem(Item("Wood", 5), new Vector2i(0, 0));
+            Bag.AddItem(Item("Stone", 3), new Vector2i(0, 1));
+            InventoryGui.instance.Show(chest);
+            Frames.Step();
+
+            UIInputHandler from = InventoryGui.instance.m_containerGrid.m_gridRoot.GetChild(0).GetComponentInChildren<UIInputHandler>(true);
+            from.m_onLeftDown(from);
+            UIInputHandler onto = InventoryGui.instance.m_playerGrid.m_gridRoot.GetChild(8).GetComponentInChildren<UIInputHandler>(true);
+            onto.m_onLeftDown(onto);
+
+            Assert.Equal(chest.m_name + " does not accept item_stone", MessageHud.instance.m_lastMessage);
+            Assert.Equal(5, chest.GetInventory().GetItemAt(0, 0).m_stack);
+            Assert.Equal(3, Bag.GetItemAt(0, 1).m_stack);
+        }
+
+        [Fact]
         public void AChestWithNoFilterTakesEverything()
         {
             Container chest = World.Chests[0];
@@ -153,6 +173,30 @@ namespace Tests
             ChestLabel.SetIcon(save, null);
             Frames.Run(6);
             Assert.False(board.gameObject.activeSelf);
+            Assert.False(sign.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ANameByAWriterTheLocalPlayerMayNotHearIsHiddenAfterTheNextCheck()
+        {
+            Container chest = World.Chests[0];
+            ZDO save = Save(chest);
+            var platform = (Splatform.PlatformManager.Platform)Splatform.PlatformManager.DistributionPlatform;
+            platform.LocalUser = new Splatform.PlatformManager.User("Steam_7");
+            ChestLabel.SetName(save, "Logs");
+            ChestLabel.SetShowsName(save, true);
+            platform.LocalUser = new Splatform.PlatformManager.User("Steam_1");
+            Frames.Run(12);
+            Transform sign = chest.transform.Find("TIMS name");
+            Assert.Equal("Logs", chest.GetHoverName());
+            Assert.True(sign.gameObject.activeSelf);
+
+            Splatform.RelationsManager.Blocked.Add("Steam_7");
+            Frames.Run(60);
+            Splatform.RelationsManager.Blocked.Remove("Steam_7");
+            platform.LocalUser = null;
+
+            Assert.Equal(chest.m_name, chest.GetHoverName());
             Assert.False(sign.gameObject.activeSelf);
         }
 
