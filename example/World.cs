@@ -34,7 +34,7 @@ namespace Example
             drop.m_itemData.m_shared.m_maxStackSize = maxStack;
             drop.m_itemData.m_shared.m_weight = weight;
             drop.m_itemData.m_shared.m_itemType = type;
-            drop.m_itemData.m_shared.m_icons = new[] { Sprite.Create(new Texture2D(32, 32), new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f)) };
+            drop.m_itemData.m_shared.m_icons = new[] { Icon() };
             drop.m_itemData.m_dropPrefab = prefab;
             Database.m_items.Add(prefab);
             ZNetScene.instance.m_prefabs.Add(prefab);
@@ -99,7 +99,7 @@ namespace Example
             var furnace = smelter.AddComponent<Piece>();
             furnace.SetCreator(PlayerId);
             furnace.m_name = "$piece_smelter";
-            furnace.m_icon = Sprite.Create(new Texture2D(32, 32), new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f));
+            furnace.m_icon = Icon();
             ZNetScene.instance.m_prefabs.Add(smelter);
             world.Smelter = smelter.AddComponent<Smelter>();
             world.Smelter.m_fuelItem = coal.GetComponent<ItemDrop>();
@@ -111,8 +111,9 @@ namespace Example
 
             var sign = new GameObject("sign");
             sign.transform.SetParent(world.Prefabs.transform, false);
-            sign.AddComponent<Sign>().m_textWidget = Part<TMPro.TextMeshProUGUI>("Text", sign.transform);
-            sign.GetComponent<Sign>().m_textWidget.font = new TMPro.TMP_FontAsset();
+            var text = Part<TMPro.TextMeshProUGUI>("Text", sign.transform);
+            text.font = new TMPro.TMP_FontAsset();
+            sign.AddComponent<Sign>().m_textWidget = text;
             ZNetScene.instance.m_prefabs.Add(sign);
             new GameObject("Main Camera").AddComponent<Camera>().transform.position = new Vector3(0f, 2f, -3f);
 
@@ -129,6 +130,8 @@ namespace Example
             return world;
         }
     
+        private static Sprite Icon() => Sprite.Create(new Texture2D(32, 32), new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f));
+
         private static T Part<T>(string name, Transform parent) where T : Component
         {
             var go = new GameObject(name, typeof(RectTransform));

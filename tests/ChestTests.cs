@@ -72,10 +72,7 @@ namespace Tests
         public void TheGearOpensTheAcceptsPageWhereRowsSearchAndClearsWriteTheFilter()
         {
             Container chest = World.Chests[0];
-            InventoryGui.instance.Show(chest);
-            Frames.Step();
-            Buttons(InventoryGui.instance.m_stackAllButton.transform.parent).Single(button => button.name == "TIMS gear").onClick.Invoke();
-            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            ChestScreen screen = OpenAccepts(chest);
             Frames.Step();
 
             Press(Rows(screen, 0).Single(row => row.Data.Node.Name == "Minerals").GetComponentInChildren<RowBox>());
@@ -98,10 +95,7 @@ namespace Tests
         [Fact]
         public void TheAcceptsPageClosesWithTheInventory()
         {
-            InventoryGui.instance.Show(World.Chests[0]);
-            Frames.Step();
-            Buttons(InventoryGui.instance.m_stackAllButton.transform.parent).Single(button => button.name == "TIMS gear").onClick.Invoke();
-            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            ChestScreen screen = OpenAccepts(World.Chests[0]);
             InventoryGui.instance.Hide();
             Frames.Step();
 
@@ -241,12 +235,18 @@ namespace Tests
 
         private static string Label(UnityEngine.UI.Button button) => button.GetComponentInChildren<TMPro.TMP_Text>(true)?.text;
 
-        private ChestScreen OpenSettings(Container chest)
+        private ChestScreen OpenAccepts(Container chest)
         {
             InventoryGui.instance.Show(chest);
             Frames.Step();
             Buttons(InventoryGui.instance.m_stackAllButton.transform.parent).Single(button => button.name == "TIMS gear").onClick.Invoke();
             ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            return screen;
+        }
+
+        private ChestScreen OpenSettings(Container chest)
+        {
+            ChestScreen screen = OpenAccepts(chest);
             Buttons(screen.transform.Find("Root/Accepts")).First(button => Label(button) == "").onClick.Invoke();
             return screen;
         }
