@@ -58,7 +58,6 @@ namespace Example
             var world = new World();
             world.Prefabs = new GameObject("_Prefabs");
             world.Prefabs.SetActive(false);
-            new GameObject("_NetScene").AddComponent<ZNet>();
             new GameObject("_ZNetScene").AddComponent<ZNetScene>();
             world.Database = new GameObject("_GameMain").AddComponent<ObjectDB>();
             new GameObject("Game").AddComponent<Game>();
@@ -66,6 +65,7 @@ namespace Example
 
             // The host loads the plug-in before the world's objects wake.
             world.Plugin = new GameObject("BepInEx_Manager").AddComponent<TimsPlugin>();
+            new GameObject("_NetScene").AddComponent<ZNet>();
 
             GameObject wood = world.Item("Wood", 50);
             GameObject stone = world.Item("Stone", 50);

@@ -149,6 +149,61 @@ namespace Tests
             Assert.Equal("$item_copper", Bag.GetItemAt(1, 1).m_shared.m_name);
         }
 
+        [Fact]
+        public void TheBagGearOpensTheInventoryPageWhereSlotsSortAndDeletionsAreSaved()
+        {
+            Player player = World.Player;
+            ChestFilter left = LeftBehind.Load(player);
+            left.Set(ItemTree.Current.Find("Stone"), true);
+            LeftBehind.Save(player, left);
+            InventoryGui.instance.Show(null);
+            Frames.Step();
+            Buttons(InventoryGui.instance.m_player).Single(button => button.name == "TIMS bag gear").onClick.Invoke();
+            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            Buttons(screen.transform.Find("Root/Accepts")).First(button => Label(button) == "").onClick.Invoke();
+            Transform page = screen.transform.Find("Root/Inventory settings");
+
+            Buttons(page.Find("Slots"))[9].onClick.Invoke();
+            Assert.Equal(SlotMark.Keep, BagSlots.MarkOf(player, new Vector2i(1, 1)));
+            Buttons(page.Find("Slots"))[9].onClick.Invoke();
+            Assert.Equal(SlotMark.Fill, BagSlots.MarkOf(player, new Vector2i(1, 1)));
+            Buttons(page.Find("Slots"))[1].onClick.Invoke();
+            Assert.Equal(SlotMark.None, BagSlots.MarkOf(player, new Vector2i(1, 0)));
+
+            Buttons(page).First(button => Label(button) == "Nothing").onClick.Invoke();
+            Buttons(page).Single(button => button.name == "Weight").onClick.Invoke();
+            bool up = BagSort.IsUp(player);
+            Buttons(page).Single(button => Label(button).EndsWith(" high") || Label(button).EndsWith(" low")).onClick.Invoke();
+            Assert.Equal(SortBy.Weight, BagSort.Get(player));
+            Assert.Equal(!up, BagSort.IsUp(player));
+
+            Press(page.GetComponentsInChildren<IconCell>().Single());
+            Assert.Contains(ItemTree.Current.Find("Stone").Key, LeftBehind.Deleted(player));
+            Assert.Equal("Deletes on pickup: item_stone", page.GetComponentsInChildren<TMPro.TMP_Text>().Single(text => text.text.StartsWith("Deletes")).text);
+        }
+
+        [Fact]
+        public void ACtrlDragMovesTheBagGearAndIsNoClick()
+        {
+            InventoryGui.instance.Show(null);
+            Frames.Step();
+            UnityEngine.UI.Button gear = Buttons(InventoryGui.instance.m_player).Single(button => button.name == "TIMS bag gear");
+            Vector3 was = gear.transform.localPosition;
+            var press = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, pressPosition = gear.transform.position, position = gear.transform.position + new Vector3(30f, 15f, 0f) };
+            Input.Press(KeyCode.LeftControl);
+            gear.GetComponent<UnityEngine.EventSystems.IPointerDownHandler>().OnPointerDown(press);
+            gear.GetComponent<UnityEngine.EventSystems.IBeginDragHandler>().OnBeginDrag(press);
+            gear.GetComponent<UnityEngine.EventSystems.IDragHandler>().OnDrag(press);
+            gear.GetComponent<UnityEngine.EventSystems.IEndDragHandler>().OnEndDrag(press);
+            gear.onClick.Invoke();
+            Input.Release(KeyCode.LeftControl);
+            Frames.Step();
+
+            Assert.DoesNotContain(Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None), screen => screen.gameObject.activeSelf);
+            Assert.Equal(new Vector2(30f, 15f), TimsPlugin.BagGearMoved.Value);
+            Assert.Equal(was + new Vector3(30f, 15f, 0f), gear.transform.localPosition);
+        }
+
         private Transform OpenTrash()
         {
             InventoryGui gui = InventoryGui.instance;

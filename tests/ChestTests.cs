@@ -230,11 +230,6 @@ namespace Tests
         private static Row[] Rows(ChestScreen screen, int list) =>
             screen.GetComponentsInChildren<RowList>()[list].GetComponentsInChildren<Row>().Where(row => row.gameObject.activeSelf).ToArray();
 
-        private static void Press(UnityEngine.EventSystems.IPointerClickHandler part) =>
-            part.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
-
-        private static string Label(UnityEngine.UI.Button button) => button.GetComponentInChildren<TMPro.TMP_Text>(true)?.text;
-
         private ChestScreen OpenAccepts(Container chest)
         {
             InventoryGui.instance.Show(chest);

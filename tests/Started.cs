@@ -21,6 +21,7 @@ namespace Tests
         {
             Frames.Reset();
             new Harmony(TimsPlugin.Guid).UnpatchAll(TimsPlugin.Guid);
+            System.IO.File.Delete(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "lorsavel.tims.categories.txt"));
             World = World.Build();
         }
 
@@ -60,6 +61,11 @@ namespace Tests
             slot.m_onLeftDown(slot);
             Input.Release(KeyCode.LeftControl);
         }
+
+        protected static void Press(UnityEngine.EventSystems.IPointerClickHandler part) =>
+            part.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+
+        protected static string Label(UnityEngine.UI.Button button) => button.GetComponentInChildren<TMPro.TMP_Text>(true)?.text;
 
         protected static UnityEngine.UI.Button[] Buttons(Transform under) => under.GetComponentsInChildren<UnityEngine.UI.Button>(true);
     }
