@@ -160,6 +160,8 @@ namespace Tests
             Frames.Step();
             Buttons(InventoryGui.instance.m_player).Single(button => button.name == "TIMS bag gear").onClick.Invoke();
             ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            Press(screen.GetComponentsInChildren<Row>().Single(row => row.Data?.Node.Name == "Weapons").GetComponentInChildren<RowBox>());
+            Assert.True(LeftBehind.Load(player).Takes(ItemTree.Current.Find("Club"), ItemTree.Current.Categories));
             Buttons(screen.transform.Find("Root/Accepts")).First(button => Label(button) == "").onClick.Invoke();
             Transform page = screen.transform.Find("Root/Inventory settings");
 
