@@ -21,7 +21,9 @@ namespace Tests
         {
             Frames.Reset();
             new Harmony(TimsPlugin.Guid).UnpatchAll(TimsPlugin.Guid);
-            System.IO.File.Delete(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "lorsavel.tims.categories.txt"));
+            string categories = System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "lorsavel.tims.categories.txt");
+            if (System.IO.File.Exists(categories))
+                System.IO.File.Delete(categories);
             World = World.Build();
         }
 
