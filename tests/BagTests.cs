@@ -156,10 +156,8 @@ namespace Tests
             ChestFilter left = LeftBehind.Load(player);
             left.Set(ItemTree.Current.Find("Stone"), true);
             LeftBehind.Save(player, left);
-            InventoryGui.instance.Show(null);
-            Frames.Step();
-            Buttons(InventoryGui.instance.m_player).Single(button => button.name == "TIMS bag gear").onClick.Invoke();
-            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+            BagGear().onClick.Invoke();
+            ChestScreen screen = Screen();
             Press(screen.GetComponentsInChildren<Row>().Single(row => row.Data?.Node.Name == "Weapons").GetComponentInChildren<RowBox>());
             Assert.True(LeftBehind.Load(player).Takes(ItemTree.Current.Find("Club"), ItemTree.Current.Categories));
             Buttons(screen.transform.Find("Root/Accepts")).First(button => Label(button) == "").onClick.Invoke();
@@ -187,9 +185,7 @@ namespace Tests
         [Fact]
         public void ACtrlDragMovesTheBagGearAndIsNoClick()
         {
-            InventoryGui.instance.Show(null);
-            Frames.Step();
-            UnityEngine.UI.Button gear = Buttons(InventoryGui.instance.m_player).Single(button => button.name == "TIMS bag gear");
+            UnityEngine.UI.Button gear = BagGear();
             Vector3 was = gear.transform.localPosition;
             var press = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, pressPosition = gear.transform.position, position = gear.transform.position + new Vector3(30f, 15f, 0f) };
             Input.Press(KeyCode.LeftControl);

@@ -10,8 +10,6 @@ namespace Tests
 {
     public class CategoryTests : Started
     {
-        private static string FilePath => Path.Combine(BepInEx.Paths.ConfigPath, "lorsavel.tims.categories.txt");
-
         [Fact]
         public void TheServerReloadsTheFileWhenItsWriteTimeChangesAndSavesChangesMadeAgainstIt()
         {
@@ -21,17 +19,17 @@ namespace Tests
             try
             {
                 Assert.True(CategoryFile.CanEdit);
-                Assert.StartsWith("# Moves items", File.ReadAllText(FilePath));
-                File.WriteAllText(FilePath, "Stone = Minerals / Rocks\r\n");
-                File.SetLastWriteTimeUtc(FilePath, DateTime.UtcNow.AddMinutes(1));
+                Assert.StartsWith("# Moves items", File.ReadAllText(CategoriesPath));
+                File.WriteAllText(CategoriesPath, "Stone = Minerals / Rocks\r\n");
+                File.SetLastWriteTimeUtc(CategoriesPath, DateTime.UtcNow.AddMinutes(1));
                 Frames.Run(100);
                 Assert.Equal("Stone = Minerals / Rocks\n", CategoryFile.Text);
                 Assert.Equal(1, told);
                 Assert.Equal("Minerals/Rocks", Place("Stone"));
 
                 CategoryFile.Change(CategoryFile.Text, "Stone = Plants");
-                Assert.Equal("Stone = Plants", File.ReadAllText(FilePath));
-                Assert.Equal("Stone = Minerals / Rocks\r\n", File.ReadAllText(FilePath + ".old"));
+                Assert.Equal("Stone = Plants", File.ReadAllText(CategoriesPath));
+                Assert.Equal("Stone = Minerals / Rocks\r\n", File.ReadAllText(CategoriesPath + ".old"));
                 Assert.Equal("Plants", Place("Stone"));
                 Frames.Run(40);
                 Assert.Equal(2, told);
@@ -49,7 +47,7 @@ namespace Tests
             CategoryFile.Change("Stone = Plants", "Stone = Food");
 
             Assert.Equal(now, CategoryFile.Text);
-            Assert.Equal(now, File.ReadAllText(FilePath).Replace("\r", ""));
+            Assert.Equal(now, File.ReadAllText(CategoriesPath).Replace("\r", ""));
         }
 
         [Fact]
@@ -109,26 +107,22 @@ namespace Tests
         [Fact]
         public void TheEditorMovesALineIntoANewCategoryAndApplySendsTheText()
         {
-            InventoryGui.instance.Show(null);
-            Frames.Step();
-            Buttons(InventoryGui.instance.m_player).Single(button => button.name == "TIMS bag gear").onClick.Invoke();
-            ChestScreen screen = UnityEngine.Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
-            Buttons(screen.transform.Find("Root/Accepts")).Where(button => Label(button) == "").ElementAt(1).onClick.Invoke();
+            BagGear().onClick.Invoke();
+            Buttons(Screen().transform.Find("Root/Accepts")).Where(button => Label(button) == "").ElementAt(1).onClick.Invoke();
             CategoryEditor editor = UnityEngine.Object.FindObjectsByType<CategoryEditor>(FindObjectsSortMode.None).Single();
-            RowList[] lists = editor.GetComponentsInChildren<RowList>();
             TMPro.TMP_InputField[] boxes = editor.GetComponentsInChildren<TMPro.TMP_InputField>(true);
 
-            Press(Shown(lists[1]).Single(row => row.Data.Node.Name == "New category"));
+            Press(Rows(editor, 1).Single(row => row.Data.Node.Name == "New category"));
             boxes[2].text = "Rocks";
             boxes[2].DeactivateInputField();
             Frames.Step();
-            Assert.Equal("Rocks", Shown(lists[1])[1].Data.Node.Name);
+            Assert.Equal("Rocks", Rows(editor, 1)[1].Data.Node.Name);
 
             boxes[0].text = "stone";
-            Row stone = Shown(lists[0]).Single(row => row.Data.Node.Name == "item_stone");
+            Row stone = Rows(editor, 0).Single(row => row.Data.Node.Name == "item_stone");
             Input.Press(KeyCode.Mouse0);
             stone.GetComponent<UnityEngine.EventSystems.IBeginDragHandler>().OnBeginDrag(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
-            RectTransform rocks = (RectTransform)Shown(lists[1])[1].transform;
+            RectTransform rocks = (RectTransform)Rows(editor, 1)[1].transform;
             Input.mousePosition = rocks.TransformPoint(rocks.rect.center);
             Frames.Step();
             Input.Release(KeyCode.Mouse0);
@@ -146,8 +140,5 @@ namespace Tests
             Node place = ItemTree.Current.Find(item).Parent;
             return place.Parent == null ? place.Name : place.Parent.Name + "/" + place.Name;
         }
-
-        private static Row[] Shown(RowList list) =>
-            list.GetComponentsInChildren<Row>().Where(row => row.gameObject.activeSelf).ToArray();
     }
 }

@@ -227,16 +227,12 @@ namespace Tests
             filter.Save(Save(chest));
         }
 
-        private static Row[] Rows(ChestScreen screen, int list) =>
-            screen.GetComponentsInChildren<RowList>()[list].GetComponentsInChildren<Row>().Where(row => row.gameObject.activeSelf).ToArray();
-
         private ChestScreen OpenAccepts(Container chest)
         {
             InventoryGui.instance.Show(chest);
             Frames.Step();
             Buttons(InventoryGui.instance.m_stackAllButton.transform.parent).Single(button => button.name == "TIMS gear").onClick.Invoke();
-            ChestScreen screen = Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
-            return screen;
+            return Screen();
         }
 
         private ChestScreen OpenSettings(Container chest)

@@ -21,11 +21,12 @@ namespace Tests
         {
             Frames.Reset();
             new Harmony(TimsPlugin.Guid).UnpatchAll(TimsPlugin.Guid);
-            string categories = System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "lorsavel.tims.categories.txt");
-            if (System.IO.File.Exists(categories))
-                System.IO.File.Delete(categories);
+            if (System.IO.File.Exists(CategoriesPath))
+                System.IO.File.Delete(CategoriesPath);
             World = World.Build();
         }
+
+        protected static string CategoriesPath => System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "lorsavel.tims.categories.txt");
 
         protected Inventory Bag => World.Player.GetInventory();
 
@@ -70,5 +71,18 @@ namespace Tests
         protected static string Label(UnityEngine.UI.Button button) => button.GetComponentInChildren<TMPro.TMP_Text>(true)?.text;
 
         protected static UnityEngine.UI.Button[] Buttons(Transform under) => under.GetComponentsInChildren<UnityEngine.UI.Button>(true);
+
+        private protected static Row[] Rows(Component under, int list) =>
+            under.GetComponentsInChildren<RowList>()[list].GetComponentsInChildren<Row>().Where(row => row.gameObject.activeSelf).ToArray();
+
+        private protected static ChestScreen Screen() => Object.FindObjectsByType<ChestScreen>(FindObjectsSortMode.None).Single();
+
+        // The gear by the armor readout, once the inventory is open.
+        protected static UnityEngine.UI.Button BagGear()
+        {
+            InventoryGui.instance.Show(null);
+            Frames.Step();
+            return Buttons(InventoryGui.instance.m_player).Single(button => button.name == "TIMS bag gear");
+        }
     }
 }
