@@ -23,11 +23,13 @@ namespace Example
         /// <summary>An inactive root: prefabs under it stay asleep, and their copies wake.</summary>
         public GameObject Prefabs;
 
-        /// <summary>Makes an item prefab: an object with a network view and an item drop.</summary>
+        /// <summary>Makes an item prefab: an object on the item layer with a rigidbody, a collider, a network view and an item drop.</summary>
         public GameObject Item(string name, int maxStack, float weight = 1f, ItemDrop.ItemData.ItemType type = ItemDrop.ItemData.ItemType.Material)
         {
-            var prefab = new GameObject(name);
+            var prefab = new GameObject(name) { layer = LayerMask.NameToLayer("item") };
             prefab.transform.SetParent(Prefabs.transform, false);
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<BoxCollider>();
             prefab.AddComponent<ZNetView>();
             var drop = prefab.AddComponent<ItemDrop>();
             drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();

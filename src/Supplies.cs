@@ -371,10 +371,13 @@ internal static class Supplies {
 			if (Short.Count == 0)
 				return true;
 			CountOurs(true);
-			// As with crafting, only owned chests count; on failure the placement is refused with
-			// __result false.
+			// As with crafting, only owned chests count; when all chests would pay, the materials
+			// sit in a chest someone else holds and the placement is refused with __result false.
+			// Otherwise the game's own check refuses it.
 			if (!__instance.HaveRequirements(piece, Player.RequirementMode.CanBuild)) {
 				CountOurs(false);
+				if (!__instance.HaveRequirements(piece, Player.RequirementMode.CanBuild))
+					return true;
 				TellUnreachable(__instance);
 				__result = false;
 				return false;

@@ -101,12 +101,8 @@ namespace Tests
         [Fact]
         public void MarkedItemsAreLeftOrDeletedWhenWalkedOver()
         {
-            ChestFilter leave = LeftBehind.Load(World.Player);
-            Node stone = ItemTree.Current.Find("Stone");
-            leave.Set(ItemTree.Current.Find("Wood"), true);
-            leave.Set(stone, true);
-            LeftBehind.Save(World.Player, leave);
-            LeftBehind.SetDeleted(World.Player, stone, true);
+            LeaveBehind("Wood", false);
+            LeaveBehind("Stone", true);
             ItemDrop wood = Drop("Wood", 3, new Vector3(0.5f, 0f, 0.5f));
             ItemDrop rock = Drop("Stone", 4, new Vector3(-0.5f, 0f, 0.5f));
             Drop("Copper", 2, new Vector3(0.5f, 0f, -0.5f));
@@ -116,6 +112,32 @@ namespace Tests
             Assert.True(rock == null);
             Assert.Equal(0, Count(Bag, "Wood") + Count(Bag, "Stone"));
             Assert.Equal(2, Count(Bag, "Copper"));
+        }
+
+        [Fact]
+        public void AKeptPileMergedIntoANewDropKeepsItFromDeletion()
+        {
+            LeaveBehind("Stone", true);
+            Container chest = World.Chests[0];
+            Give(chest.GetInventory(), "Stone", 5);
+            World.Player.transform.position = chest.transform.position;
+            HarmonyLib.AccessTools.Method(typeof(Container), "DropAllItems").Invoke(chest, null);
+            Frames.Run(2);
+            ItemDrop fresh = Drop("Stone", 3, chest.transform.position + new Vector3(0.5f, 1f, 0f));
+            Frames.Run(10);
+
+            Assert.False(fresh == null);
+            Assert.Equal(8, fresh.m_itemData.m_stack);
+            Assert.Single(Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None));
+        }
+
+        private void LeaveBehind(string item, bool delete)
+        {
+            ChestFilter leave = LeftBehind.Load(World.Player);
+            Node line = ItemTree.Current.Find(item);
+            leave.Set(line, true);
+            LeftBehind.Save(World.Player, leave);
+            LeftBehind.SetDeleted(World.Player, line, delete);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 // Jobs 1 to 4 and 23: the start, and base chests serving crafting, building and stations.
 using System.IO;
-using BepInEx;
+using BepInEx.Configuration;
 using HarmonyLib;
 using LorsaVel.TIMS;
 using UnityEngine;
@@ -15,11 +15,26 @@ namespace Tests
         [Fact]
         public void StartBindsAndSavesTheSettings()
         {
-            string saved = File.ReadAllText(Path.Combine(Paths.ConfigPath, TimsPlugin.Guid + ".cfg"));
+            string saved = File.ReadAllText(SettingsPath);
             foreach (string setting in new[] { "Craft From Chests", "Build From Chests", "Load From Chests", "Auto Pickup", "Auto Refill",
                 "Auto Pull", "Auto Sort", "Auto Void", "Cart And Ship Range", "Auto Refill Slots", "Auto Sort Inventory",
                 "Delete On Pickup", "Trash Can", "Quick Sort", "Inventory Gear Position" })
                 Assert.Contains(setting + " =", saved);
+        }
+
+        [Fact]
+        public void StartReadsTheSettingsSavedInTheFile()
+        {
+            File.WriteAllText(SettingsPath, "[Chests]\n# a user's edits\nCraft From Chests = false\nCart And Ship Range = 80\nAuto Pickup = maybe\n" +
+                "[Keys]\nQuick Sort = Comma + LeftControl\n[Display]\nInventory Gear Position = {\"x\":30,\"y\":-15.5}\n");
+            Start();
+
+            Assert.False(TimsPlugin.CraftFromChests.Value);
+            Assert.Equal(50, TimsPlugin.CartAndShipRange.Value);
+            Assert.True(TimsPlugin.AutoPickup.Value);
+            Assert.Equal(new KeyboardShortcut(KeyCode.Comma, KeyCode.LeftControl), TimsPlugin.QuickSortKey.Value);
+            Assert.Equal(new Vector2(30f, -15.5f), TimsPlugin.BagGearMoved.Value);
+            Assert.Contains("Cart And Ship Range = 50", File.ReadAllText(SettingsPath));
         }
 
         [Fact]

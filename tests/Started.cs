@@ -17,16 +17,21 @@ namespace Tests
     {
         protected readonly World World;
 
-        protected Started()
+        protected Started() => World = Start(CategoriesPath, SettingsPath);
+
+        /// <summary>Starts afresh, as a new game process would, without the files named.</summary>
+        protected static World Start(params string[] without)
         {
             Frames.Reset();
             new Harmony(TimsPlugin.Guid).UnpatchAll(TimsPlugin.Guid);
-            if (System.IO.File.Exists(CategoriesPath))
-                System.IO.File.Delete(CategoriesPath);
-            World = World.Build();
+            foreach (string file in without.Where(System.IO.File.Exists))
+                System.IO.File.Delete(file);
+            return World.Build();
         }
 
         protected static string CategoriesPath => System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "lorsavel.tims.categories.txt");
+
+        protected static string SettingsPath => System.IO.Path.Combine(BepInEx.Paths.ConfigPath, TimsPlugin.Guid + ".cfg");
 
         protected Inventory Bag => World.Player.GetInventory();
 

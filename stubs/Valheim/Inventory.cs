@@ -234,9 +234,11 @@ public class Inventory
         => requirements.Any(requirement => requirement.m_resItem != null
             && m_inventory.Any(item => item.m_cheated && Matches(item, requirement.m_resItem.m_itemData.m_shared.m_name, -1, worldLevelBased)));
 
-    /// <summary>Moves an amount of an item from another inventory to a slot here.</summary>
+    /// <summary>Moves an amount of an item from another inventory to a slot here; onto its own slot, nothing changes.</summary>
     public bool MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item, int amount, int x, int y)
     {
+        if (GetItemAt(x, y) == item)
+            return false;
         if (!fromInventory.ContainsItem(item) || !AddItem(item, amount, x, y, true))
             return false;
         fromInventory.RemoveItem(item, amount);

@@ -1,4 +1,5 @@
 // Stand-in for the game: a saved object's data, a key/value store with an owner and a data revision.
+// A bool is kept as the int 1 or 0, as the game keeps it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -31,7 +32,7 @@ public class ZDO
     public void Set(string name, object value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, object value)
     {
-        _values[hash] = value;
+        _values[hash] = value is bool flag ? (flag ? 1 : 0) : value;
         DataRevision++;
     }
 
@@ -45,6 +46,6 @@ public class ZDO
     public float GetFloat(int hash, float fallback = 0f) => Get(hash, fallback);
     public long GetLong(string name, long fallback = 0L) => Get(name.GetStableHashCode(), fallback);
     public long GetLong(int hash, long fallback = 0L) => Get(hash, fallback);
-    public bool GetBool(string name, bool fallback = false) => Get(name.GetStableHashCode(), fallback);
-    public bool GetBool(int hash, bool fallback = false) => Get(hash, fallback);
+    public bool GetBool(string name, bool fallback = false) => GetBool(name.GetStableHashCode(), fallback);
+    public bool GetBool(int hash, bool fallback = false) => Get(hash, fallback ? 1 : 0) != 0;
 }

@@ -16,5 +16,10 @@ public class ZNetScene : MonoBehaviour
 
     public GameObject GetPrefab(int hash) => m_prefabs.Find(prefab => prefab != null && prefab.name.GetStableHashCode() == hash);
 
-    public void Destroy(GameObject go) => Object.Destroy(go);
+    /// <summary>Destroys an object; its view loses its saved data at once, before the object goes.</summary>
+    public void Destroy(GameObject go)
+    {
+        go.GetComponent<ZNetView>()?.ResetZDO();
+        Object.Destroy(go);
+    }
 }

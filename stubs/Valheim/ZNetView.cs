@@ -15,7 +15,10 @@ public class ZNetView : MonoBehaviour
         ByZdo[m_zdo.m_uid] = this;
     }
 
-    private void OnDestroy()
+    private void OnDestroy() => ResetZDO();
+
+    /// <summary>Drops the object's saved data at once, as destroying it through the scene does.</summary>
+    public void ResetZDO()
     {
         if (m_zdo != null)
         {

@@ -1,5 +1,5 @@
 // Stand-in for BepInEx: ConfigFile, the settings of one plug-in. Bind returns one entry per
-// section and key, and Save writes them all as plain .cfg text: a header, then each section in
+// section and key, taking the value saved for it in an existing file, and Save writes them all as plain .cfg text: a header, then each section in
 // brackets with every setting's description, type, default, accepted values and value.
 using System;
 using System.Collections.Generic;
@@ -15,12 +15,18 @@ namespace BepInEx.Configuration
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> _entries =
             new Dictionary<ConfigDefinition, ConfigEntryBase>();
 
+        private readonly Dictionary<ConfigDefinition, string> _saved = new Dictionary<ConfigDefinition, string>();
+
         private readonly BepInPlugin _owner;
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
             _owner = ownerMetadata;
+            if (File.Exists(ConfigFilePath))
+            {
+                Load();
+            }
             if (saveOnInit)
             {
                 Save();
@@ -46,6 +52,10 @@ namespace BepInEx.Configuration
             }
             ConfigEntry<T> entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
             _entries[definition] = entry;
+            if (_saved.TryGetValue(definition, out string text) && Deserialize(text, typeof(T), out object value))
+            {
+                entry.Value = (T)value;
+            }
             if (SaveOnConfigSet)
             {
                 Save();
@@ -84,6 +94,64 @@ namespace BepInEx.Configuration
                 Directory.CreateDirectory(folder);
             }
             File.WriteAllText(ConfigFilePath, text.ToString(), new UTF8Encoding(false));
+        }
+
+        /// <summary>Reads the saved text of each setting: [Section] lines, Key = value lines and # comments.</summary>
+        private void Load()
+        {
+            string section = string.Empty;
+            foreach (string raw in File.ReadAllLines(ConfigFilePath))
+            {
+                string line = raw.Trim();
+                if (line.StartsWith("[", StringComparison.Ordinal) && line.EndsWith("]", StringComparison.Ordinal))
+                {
+                    section = line.Substring(1, line.Length - 2).Trim();
+                }
+                else if (!line.StartsWith("#", StringComparison.Ordinal) && line.Contains("="))
+                {
+                    int equals = line.IndexOf('=');
+                    _saved[new ConfigDefinition(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
+                }
+            }
+        }
+
+        /// <summary>A value read back from the text Serialize writes, for the types the plug-in binds.</summary>
+        private static bool Deserialize(string text, Type type, out object value)
+        {
+            value = null;
+            if (type == typeof(bool) && bool.TryParse(text, out bool flag))
+            {
+                value = flag;
+            }
+            else if (type == typeof(int) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number))
+            {
+                value = number;
+            }
+            else if (type == typeof(KeyboardShortcut))
+            {
+                List<UnityEngine.KeyCode> keys = new List<UnityEngine.KeyCode>();
+                foreach (string name in text.Split('+'))
+                {
+                    if (!Enum.TryParse(name.Trim(), out UnityEngine.KeyCode key))
+                    {
+                        return false;
+                    }
+                    keys.Add(key);
+                }
+                value = new KeyboardShortcut(keys[0], keys.Skip(1).ToArray());
+            }
+            else if (type == typeof(UnityEngine.Vector2))
+            {
+                string[] parts = text.Trim('{', '}').Split(',');
+                if (parts.Length == 2 && parts[0].StartsWith("\"x\":", StringComparison.Ordinal) &&
+                    parts[1].StartsWith("\"y\":", StringComparison.Ordinal) &&
+                    float.TryParse(parts[0].Substring(4), NumberStyles.Float, CultureInfo.InvariantCulture, out float x) &&
+                    float.TryParse(parts[1].Substring(4), NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+                {
+                    value = new UnityEngine.Vector2(x, y);
+                }
+            }
+            return value != null;
         }
 
         /// <summary>A value as the .cfg file shows it.</summary>
