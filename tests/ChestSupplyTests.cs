@@ -80,21 +80,51 @@ namespace Tests
         }
 
         [Fact]
+        public void AChestInUseInAnotherSessionIsLeftOutOfCrafting()
+        {
+            Give(Bag, "Wood", 10);
+            Give(World.Chests[0].GetInventory(), "Wood", 30);
+            World.Chests[0].SetInUse(true);
+            Save(World.Chests[0]).SetOwner(2L);
+            Frames.Run(3);
+            Assert.False(World.Player.HaveRequirements(Club, false, 1));
+        }
+
+        [Fact]
         public void PlacingTakesWhatTheBagLacksFromTheChests()
+        {
+            Give(Bag, "Stone", 4);
+            Give(World.Chests[1].GetInventory(), "Stone", 20);
+            Frames.Run(3);
+
+            Assert.True(Place(Wall()));
+            Assert.Equal(0, Count(Bag, "Stone"));
+            Assert.Equal(14, InChests("Stone"));
+        }
+
+        [Fact]
+        public void PlacingWithTooFewMaterialsAnywhereGetsTheGamesOwnMessage()
+        {
+            Give(Bag, "Stone", 4);
+            Give(World.Chests[1].GetInventory(), "Stone", 3);
+            Frames.Run(3);
+
+            Assert.False(Place(Wall()));
+            Assert.Equal(Localization.instance.Localize("$msg_missingrequirement"), MessageHud.instance.m_lastMessage);
+            Assert.Equal(7, Count(Bag, "Stone") + InChests("Stone"));
+        }
+
+        private Piece Wall()
         {
             var wall = new GameObject("wood_wall");
             wall.transform.SetParent(World.Prefabs.transform, false);
             wall.AddComponent<ZNetView>();
             Piece piece = wall.AddComponent<Piece>();
             piece.m_resources = new[] { new Piece.Requirement { m_resItem = World.Database.GetItemPrefab("Stone").GetComponent<ItemDrop>(), m_amount = 10 } };
-            Give(Bag, "Stone", 4);
-            Give(World.Chests[1].GetInventory(), "Stone", 20);
-            Frames.Run(3);
-
-            Assert.True((bool)AccessTools.Method(typeof(Player), "TryPlacePiece").Invoke(World.Player, new object[] { piece }));
-            Assert.Equal(0, Count(Bag, "Stone"));
-            Assert.Equal(14, InChests("Stone"));
+            return piece;
         }
+
+        private bool Place(Piece piece) => (bool)AccessTools.Method(typeof(Player), "TryPlacePiece").Invoke(World.Player, new object[] { piece });
 
         [Fact]
         public void TheAlternateUseLoadsTheSmelterFromTheBagAndTheChests()
