@@ -51,6 +51,52 @@ namespace Tests
         }
 
         [Fact]
+        public void AClientTakesTheTextOnlyFromTheServerAndSendsItsChangesThere()
+        {
+            string file = File.ReadAllText(CategoriesPath);
+            ZNet.instance.GetPeers().Add(new ZNetPeer { m_uid = 7L });
+            ZNet.instance.m_isServer = false;
+            ZNet.instance.m_serverPeerUid = 7L;
+            Jotunn.Managers.SynchronizationManager.Instance.PlayerIsAdmin = true;
+            TextWriter console = System.Console.Out;
+            var log = new StringWriter();
+            try
+            {
+                Assert.False(CategoryFile.CanEdit);
+                Receive(8L, "Stone = Food");
+                Assert.False(CategoryFile.CanEdit);
+                Receive(7L, "Stone = Plants");
+                Assert.Equal("Stone = Plants", CategoryFile.Text);
+                Assert.Equal("Plants", Place("Stone"));
+                Assert.True(CategoryFile.CanEdit);
+                Jotunn.Managers.SynchronizationManager.Instance.PlayerIsAdmin = false;
+                Assert.False(CategoryFile.CanEdit);
+
+                System.Console.SetOut(log);
+                CategoryFile.Change(CategoryFile.Text, "Stone = Food");
+                Frames.Step();
+                Assert.Contains("Refused a change to the categories from 1", log.ToString());
+                Assert.Equal("Stone = Plants", CategoryFile.Text);
+                Assert.Equal(file, File.ReadAllText(CategoriesPath));
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+                Jotunn.Managers.SynchronizationManager.Instance.PlayerIsAdmin = false;
+            }
+        }
+
+        // A package of the category file's network call arriving from a peer.
+        private static void Receive(long sender, string text)
+        {
+            var package = new ZPackage();
+            package.Write(text);
+            var handler = (System.Collections.IEnumerator)HarmonyLib.AccessTools.Method(typeof(CategoryFile), "ClientReceives")
+                .Invoke(null, new object[] { sender, new ZPackage(package.GetArray()) });
+            while (handler.MoveNext()) { }
+        }
+
+        [Fact]
         public void ItemsFallIntoCategoriesByTheGamesRulesAndTheTextsOverrides()
         {
             Assert.Equal("Minerals/Fuel", Place("Coal"));
