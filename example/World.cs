@@ -108,7 +108,6 @@ namespace Example
             world.Smelter.m_conversion.Add(new Smelter.ItemConversion { m_from = ore.GetComponent<ItemDrop>(), m_to = bar.GetComponent<ItemDrop>() });
             world.Smelter.m_addOreSwitch = Part<Switch>("add_ore", smelter.transform);
             world.Smelter.m_addWoodSwitch = Part<Switch>("add_fuel", smelter.transform);
-            world.Smelter.m_emptyOreSwitch = Part<Switch>("empty", smelter.transform);
             smelter.SetActive(true);
 
             var sign = new GameObject("sign");

@@ -27,10 +27,5 @@ namespace UnityEngine
             hitInfo.normal = -ray.direction;
             return true;
         }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
-        }
     }
 }

@@ -12,11 +12,6 @@ namespace UnityEngine.Events
         [NonSerialized]
         internal readonly List<Delegate> Listeners = new List<Delegate>();
 
-        public void RemoveAllListeners()
-        {
-            Listeners.Clear();
-        }
-
         // Listeners added or removed while the event runs take effect from the next Invoke.
         internal Delegate[] Snapshot()
         {

@@ -15,7 +15,6 @@ namespace UnityEngine
         private Transform m_transform;
 
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object")
         {
@@ -83,11 +82,6 @@ namespace UnityEngine
             }
             m_activeSelf = value;
             Lifecycle.RefreshTree(this);
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
         }
 
         public T AddComponent<T>() where T : Component

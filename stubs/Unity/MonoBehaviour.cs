@@ -35,11 +35,6 @@ namespace UnityEngine
             m_invokes.Clear();
         }
 
-        public void CancelInvoke(string methodName)
-        {
-            m_invokes.RemoveAll(i => i.Method == methodName);
-        }
-
         /// Runs the routine up to its first yield now, then on the frames that follow.
         public Coroutine StartCoroutine(IEnumerator routine)
         {

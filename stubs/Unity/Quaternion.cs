@@ -19,15 +19,7 @@ namespace UnityEngine
             this.w = w;
         }
 
-        private const float RadToDeg = (float)(180.0 / Math.PI);
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-        public Vector3 eulerAngles
-        {
-            get { return ToEuler(this); }
-            set { this = Euler(value); }
-        }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
@@ -142,40 +134,6 @@ namespace UnityEngine
                 q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
             }
             return q;
-        }
-
-        private static Vector3 ToEuler(Quaternion q)
-        {
-            // Inverse of Euler (Y * X * Z): read the rotation matrix.
-            Vector3 f = q * Vector3.forward;
-            Vector3 u = q * Vector3.up;
-            Vector3 r = q * Vector3.right;
-            float sx = -f.y;
-            sx = Math.Max(-1f, Math.Min(1f, sx));
-            float ex = (float)Math.Asin(sx);
-            float ey;
-            float ez;
-            if (Math.Abs(sx) < 0.9999f)
-            {
-                ey = (float)Math.Atan2(f.x, f.z);
-                ez = (float)Math.Atan2(r.y, u.y);
-            }
-            else
-            {
-                ey = (float)Math.Atan2(-r.z, r.x);
-                ez = 0f;
-            }
-            return new Vector3(Wrap(ex * RadToDeg), Wrap(ey * RadToDeg), Wrap(ez * RadToDeg));
-        }
-
-        private static float Wrap(float a)
-        {
-            a %= 360f;
-            if (a < 0f)
-            {
-                a += 360f;
-            }
-            return a;
         }
 
         public bool Equals(Quaternion other)

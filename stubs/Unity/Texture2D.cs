@@ -48,14 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public bool Reinitialize(int width, int height)
-        {
-            m_width = width;
-            m_height = height;
-            m_pixels = new Color32[width * height];
-            return true;
-        }
-
         public Color32[] GetPixels32()
         {
             return (Color32[])m_pixels.Clone();
@@ -64,31 +56,6 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors)
         {
             Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length));
-        }
-
-        public Color[] GetPixels()
-        {
-            Color[] c = new Color[m_pixels.Length];
-            for (int i = 0; i < c.Length; i++)
-            {
-                c[i] = m_pixels[i];
-            }
-            return c;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < colors.Length && i < m_pixels.Length; i++)
-            {
-                m_pixels[i] = colors[i];
-            }
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Max(0, Math.Min(m_width - 1, x));
-            y = Math.Max(0, Math.Min(m_height - 1, y));
-            return m_pixels[y * m_width + x];
         }
 
         public void SetPixel(int x, int y, Color color)

@@ -181,7 +181,6 @@ namespace UnityEngine
 
         public Vector3 localEulerAngles
         {
-            get { return m_localRotation.eulerAngles; }
             set { m_localRotation = Quaternion.Euler(value); }
         }
 
@@ -195,12 +194,6 @@ namespace UnityEngine
         {
             get { return m_parent != null ? m_parent.rotation * m_localRotation : m_localRotation; }
             set { m_localRotation = m_parent != null ? Quaternion.Inverse(m_parent.rotation) * value : value; }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
 
         /// World scale, the product of the local scales (rotation is left out, as an approximation).

@@ -18,7 +18,6 @@ public class CookingStation : MonoBehaviour, Hoverable, Interactable
     public class ItemMessage
     {
         public ItemDrop m_item;
-        public string m_message = "";
     }
 
     public string m_name = "CookingStation";

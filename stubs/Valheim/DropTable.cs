@@ -10,8 +10,6 @@ public class DropTable
     public struct DropData
     {
         public GameObject m_item;
-        public int m_stackMin;
-        public int m_stackMax;
         public float m_weight;
     }
 

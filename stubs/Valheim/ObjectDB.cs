@@ -16,6 +16,4 @@ public class ObjectDB : MonoBehaviour
     public GameObject GetItemPrefab(string name) => m_items.Find(item => item != null && item.name == name);
 
     public GameObject GetItemPrefab(int hash) => m_items.Find(item => item != null && item.name.GetStableHashCode() == hash);
-
-    public Recipe GetRecipe(ItemDrop.ItemData item) => m_recipes.Find(recipe => recipe.m_item != null && recipe.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name);
 }

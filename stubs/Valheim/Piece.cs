@@ -22,7 +22,6 @@ public class Piece : MonoBehaviour
     public Sprite m_icon;
     public Requirement[] m_resources = new Requirement[0];
     public CraftingStation m_craftingStation;
-    public EffectList m_placeEffect = new EffectList();
     private ZNetView m_nview;
     private long m_creator;
 

@@ -1,8 +1,6 @@
-// Stand-in for the game: the pieces a building tool can place.
-using System.Collections.Generic;
+// Stand-in for the game: the pieces a building tool can place; a tool has one or none.
 using UnityEngine;
 
 public class PieceTable : ScriptableObject
 {
-    public List<GameObject> m_pieces = new List<GameObject>();
 }

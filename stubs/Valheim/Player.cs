@@ -11,7 +11,6 @@ public class Player : Humanoid
     public float m_autoPickupRange = 2f;
     private bool m_noPlacementCost;
     private Piece m_buildPiece;
-    private readonly Skills m_skills = new Skills();
 
     public void OnSpawned(bool spawnValkyrie)
     {
@@ -37,7 +36,10 @@ public class Player : Humanoid
 
     public Piece GetSelectedPiece() => m_buildPiece;
 
-    public void RaiseSkill(Skills.SkillType skill, float value = 1f) => m_skills.RaiseSkill(skill, value);
+    /// <summary>Skill levels are not modelled, so raising one keeps nothing.</summary>
+    public void RaiseSkill(Skills.SkillType skill, float value = 1f)
+    {
+    }
 
     /// <summary>Picks up every wanted item lying within reach.</summary>
     private void AutoPickup(float dt)

@@ -15,7 +15,6 @@ public class Smelter : MonoBehaviour
 
     public Switch m_addOreSwitch;
     public Switch m_addWoodSwitch;
-    public Switch m_emptyOreSwitch;
     public ItemDrop m_fuelItem;
     public int m_maxOre = 10;
     public int m_maxFuel = 10;
@@ -38,8 +37,6 @@ public class Smelter : MonoBehaviour
             m_addOreSwitch.m_onUse = OnAddOre;
         if (m_addWoodSwitch)
             m_addWoodSwitch.m_onUse = OnAddFuel;
-        if (m_emptyOreSwitch)
-            m_emptyOreSwitch.m_onUse = (caller, user, item) => { m_nview.InvokeRPC("RPC_EmptyProcessed"); return true; };
         m_nview.Register<string, bool>("RPC_AddOre", RPC_AddOre);
         m_nview.Register("RPC_AddFuel", RPC_AddFuel);
         m_nview.Register("RPC_EmptyProcessed", RPC_EmptyProcessed);

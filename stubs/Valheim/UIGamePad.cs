@@ -3,5 +3,4 @@ using UnityEngine;
 
 public class UIGamePad : MonoBehaviour
 {
-    public KeyCode m_zinputKey;
 }

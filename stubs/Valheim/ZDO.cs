@@ -1,7 +1,6 @@
 // Stand-in for the game: a saved object's data, a key/value store with an owner and a data revision.
 // A bool is kept as the int 1 or 0, as the game keeps it.
 using System.Collections.Generic;
-using UnityEngine;
 
 public class ZDO
 {
@@ -9,21 +8,17 @@ public class ZDO
     private readonly Dictionary<int, object> _values = new Dictionary<int, object>();
     private long _owner;
     private int _prefab;
-    private Vector3 _position;
 
     public uint DataRevision { get; private set; }
 
-    public ZDO(ZDOID id, int prefab, Vector3 position)
+    public ZDO(ZDOID id, int prefab)
     {
         m_uid = id;
         _prefab = prefab;
-        _position = position;
     }
 
     public bool IsValid() => true;
     public int GetPrefab() => _prefab;
-    public Vector3 GetPosition() => _position;
-    public void SetPosition(Vector3 position) => _position = position;
     public long GetOwner() => _owner;
     public bool HasOwner() => _owner != 0L;
     public bool IsOwner() => _owner == ZDOMan.GetSessionID();

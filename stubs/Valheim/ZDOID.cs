@@ -12,6 +12,5 @@ public struct ZDOID
 
     public static readonly ZDOID None = new ZDOID(0L, 0U);
 
-    public bool IsNone() => UserID == 0L && ID == 0U;
     public override string ToString() => UserID + ":" + ID;
 }

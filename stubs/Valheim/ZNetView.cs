@@ -11,7 +11,7 @@ public class ZNetView : MonoBehaviour
 
     private void Awake()
     {
-        m_zdo = ZDOMan.instance.CreateNewZDO(transform.position, Utils.GetPrefabName(gameObject).GetStableHashCode());
+        m_zdo = ZDOMan.instance.CreateNewZDO(Utils.GetPrefabName(gameObject).GetStableHashCode());
         ByZdo[m_zdo.m_uid] = this;
     }
 
@@ -21,10 +21,7 @@ public class ZNetView : MonoBehaviour
     public void ResetZDO()
     {
         if (m_zdo != null)
-        {
             ByZdo.Remove(m_zdo.m_uid);
-            ZDOMan.instance.DestroyZDO(m_zdo);
-        }
         m_zdo = null;
     }
 

@@ -4,7 +4,6 @@ using UnityEngine;
 public class ZRoutedRpc
 {
     public static ZRoutedRpc instance = new ZRoutedRpc();
-    public static long Everybody = 0L;
 
     public void InvokeRoutedRPC(long target, ZDOID targetZDO, string methodName, params object[] parameters)
     {

@@ -1,9 +1,8 @@
 // Replacement for Jotunn: SynchronizationManager. PlayerIsAdmin is whether the server counts the
-// local player as an administrator (a run sets it). AddInitialSynchronization keeps, for each RPC,
+// local player as an administrator (a run sets it). AddInitialSynchronization names, for an RPC,
 // the maker of the package a server sends to each client as it joins. No client joins in the
-// stand-in world, so the makers are kept and not called.
+// stand-in world, so the maker is not kept.
 using System;
-using System.Collections.Generic;
 using Jotunn.Entities;
 
 namespace Jotunn.Managers
@@ -11,9 +10,6 @@ namespace Jotunn.Managers
     public class SynchronizationManager
     {
         private static SynchronizationManager _instance;
-
-        private readonly List<KeyValuePair<CustomRPC, Func<ZPackage>>> _initial =
-            new List<KeyValuePair<CustomRPC, Func<ZPackage>>>();
 
         public static SynchronizationManager Instance
         {
@@ -24,7 +20,6 @@ namespace Jotunn.Managers
 
         public void AddInitialSynchronization(CustomRPC rpc, Func<ZPackage> packageCreator)
         {
-            _initial.Add(new KeyValuePair<CustomRPC, Func<ZPackage>>(rpc, packageCreator));
         }
     }
 }
