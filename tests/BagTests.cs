@@ -175,9 +175,7 @@ namespace Tests
         public void TheBagGearOpensTheInventoryPageWhereSlotsSortAndDeletionsAreSaved()
         {
             Player player = World.Player;
-            ChestFilter left = LeftBehind.Load(player);
-            left.Set(ItemTree.Current.Find("Stone"), true);
-            LeftBehind.Save(player, left);
+            LeaveBehind("Stone", false);
             BagGear().onClick.Invoke();
             ChestScreen screen = Screen();
             Press(screen.GetComponentsInChildren<Row>().Single(row => row.Data?.Node.Name == "Weapons").GetComponentInChildren<RowBox>());

@@ -91,8 +91,9 @@ namespace Tests
         {
             var package = new ZPackage();
             package.Write(text);
+            package.SetPos(0);
             var handler = (System.Collections.IEnumerator)HarmonyLib.AccessTools.Method(typeof(CategoryFile), "ClientReceives")
-                .Invoke(null, new object[] { sender, new ZPackage(package.GetArray()) });
+                .Invoke(null, new object[] { sender, package });
             while (handler.MoveNext()) { }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for BepInEx: ConfigFile, the settings of one plug-in. Bind returns one entry per
-// section and key, taking the value saved for it in an existing file, and Save writes them all as plain .cfg text: a header, then each section in
-// brackets with every setting's description, type, default, accepted values and value.
+// section and key, taking the value saved for it in an existing file, and Save writes them all
+// as plain .cfg text: a header, then each section in brackets with every setting's description,
+// type, default, accepted values and value.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
