@@ -27,9 +27,11 @@ namespace LorsaVel.TIMS
         private static Button _button;
         private static float _nameSize;
         /// <summary>
-        /// Holds the last title text FitName sized, so a refit happens only when the text changes.
+        /// Holds the last title text FitName sized and whether the gear stood beside it, so a refit
+        /// happens only when either changes.
         /// </summary>
         private static string _fitted;
+        private static bool _fittedBesideGear;
 
         public static void Create(InventoryGui gui)
         {
@@ -91,19 +93,20 @@ namespace LorsaVel.TIMS
                 {
                     gui.m_containerName.text = title;
                 }
-                // Runs on every refresh, but FitName returns at once unless the title text has
-                // changed.
+                // Runs on every refresh, but FitName returns at once unless the title text or the
+                // gear's visibility has changed.
                 FitName(gui.m_containerName, (RectTransform)_button.transform, show);
             }
         }
 
         private static void FitName(TMP_Text name, RectTransform gear, bool gearShown)
         {
-            if (name.text == _fitted)
+            if (name.text == _fitted && gearShown == _fittedBesideGear)
             {
                 return;
             }
             _fitted = name.text;
+            _fittedBesideGear = gearShown;
             // Starts again from the original size each time, so a shorter title grows back.
             name.fontSize = _nameSize;
 

@@ -94,12 +94,11 @@ namespace LorsaVel.TIMS
             FieldInfo manager = Field(wards, "permissionsManager");
             FastInvokeHandler isPermitted = Method(manager.FieldType, "IsPermitted");
 
-            // Take(1) judges only the first enabled ward covering the place. LetsIn admits the
-            // ward's creator. For the local player it asks the value held in the ward's
-            // permissionsManager field. For anyone else it reads the access mode: "Everyone"
-            // admits, "OwnerOnly" refuses, and any other mode falls back to the permitted list in
-            // the ward's ZDO.
-            return at => Covering(permissions, at, isEnabled, isInside).Take(1)
+            // Every enabled ward covering the place is judged. LetsIn admits the ward's creator.
+            // For the local player it asks the value held in the ward's permissionsManager field.
+            // For anyone else it reads the access mode: "Everyone" admits, "OwnerOnly" refuses,
+            // and any other mode falls back to the permitted list in the ward's ZDO.
+            return at => Covering(permissions, at, isEnabled, isInside)
                 .Select(ward => new Ward
                 {
                     IsInside = there => (bool)isInside(ward, there, 0f),

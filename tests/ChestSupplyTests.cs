@@ -4,6 +4,7 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using LorsaVel.TIMS;
 using UnityEngine;
+using WardIsLove.Util;
 using Xunit;
 
 namespace Tests
@@ -168,6 +169,41 @@ namespace Tests
             ward.AddPermitted(Example.World.PlayerId, "Builder");
             Frames.Run(60);
             Assert.True(World.Player.HaveRequirements(Club, false, 1));
+        }
+
+        [Fact]
+        public void AnotherModsWardKeepsItsChestsOutThoughACoveringOneAdmits()
+        {
+            AccessTools.Field(typeof(WardMods), "_finders").SetValue(null,
+                new System.Collections.Generic.List<WardMods.Finder> { WardMods.WardIsLove(typeof(WardMonoscript).Assembly) });
+            try
+            {
+                WardMonoscript admitting = Raise(), refusing = Raise();
+                admitting.permissionsManager.Admits = true;
+                Give(Bag, "Wood", 10);
+                Give(World.Chests[1].GetInventory(), "Wood", 30);
+                Frames.Run(3);
+                Assert.False(World.Player.HaveRequirements(Club, false, 1));
+
+                refusing.permissionsManager.Admits = true;
+                Frames.Run(60);
+                Assert.True(World.Player.HaveRequirements(Club, false, 1));
+            }
+            finally
+            {
+                AccessTools.Field(typeof(WardMods), "_finders").SetValue(null, null);
+                WardMonoscript.m_wardInstances.Clear();
+            }
+        }
+
+        private WardMonoscript Raise()
+        {
+            var post = new GameObject("ward");
+            post.transform.position = World.Chests[1].transform.position;
+            post.AddComponent<Piece>().SetCreator(2L);
+            WardMonoscript ward = post.AddComponent<WardMonoscript>();
+            WardMonoscript.m_wardInstances.Add(ward);
+            return ward;
         }
     }
 }
