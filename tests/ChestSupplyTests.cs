@@ -174,8 +174,8 @@ namespace Tests
         [Fact]
         public void AnotherModsWardKeepsItsChestsOutThoughACoveringOneAdmits()
         {
-            AccessTools.Field(typeof(WardMods), "_finders").SetValue(null,
-                new System.Collections.Generic.List<WardMods.Finder> { WardMods.WardIsLove(typeof(WardMonoscript).Assembly) });
+            System.Reflection.FieldInfo finders = AccessTools.Field(typeof(WardMods), "_finders");
+            finders.SetValue(null, new System.Collections.Generic.List<WardMods.Finder> { WardMods.WardIsLove(typeof(WardMonoscript).Assembly) });
             try
             {
                 WardMonoscript admitting = Raise(), refusing = Raise();
@@ -191,7 +191,7 @@ namespace Tests
             }
             finally
             {
-                AccessTools.Field(typeof(WardMods), "_finders").SetValue(null, null);
+                finders.SetValue(null, null);
                 WardMonoscript.m_wardInstances.Clear();
             }
         }
