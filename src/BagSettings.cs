@@ -248,12 +248,12 @@ internal class BagSettings : MonoBehaviour
         float size = Mathf.Min(Pitch, (_width - 2 * Edge) / _columns);
         // Also fits the shown rows into GridHeight. Four rows allow 280 / 4 = 70, while five allow
         // only 56.
-        float size2 = Mathf.Min(size, GridHeight / shown.Count);
+        float fitted = Mathf.Min(size, GridHeight / shown.Count);
         // Centres the cells. Gap is added back because the last cell's gap is not drawn. With a
         // width of 600, 8 columns and a size of 70, this gives (600 - 560 + 6) / 2 = 23.
-        float left = (_width - _columns * size2 + Gap) / 2f;
+        float left = (_width - _columns * fitted + Gap) / 2f;
         // The board reaches 18 units past the cells on every side.
-        Ui.Place(_board, _grid, new Vector2(left - 18f, Edge), _columns * size2 - Gap + 2 * 18f, shown.Count * size2 - Gap + 2 * 18f);
+        Ui.Place(_board, _grid, new Vector2(left - Edge, Edge), _columns * fitted - Gap + 2 * Edge, shown.Count * fitted - Gap + 2 * Edge);
 
         // The real inventory's own slot, so the cells look like it.
         Button model = InventoryGui.instance.m_playerGrid.m_elementPrefab.GetComponent<InventoryElement>().m_button;
@@ -263,7 +263,7 @@ internal class BagSettings : MonoBehaviour
             {
                 // A cell sits at its shown position i, but its At keeps the bag's real row
                 // shown[i], so clicks and refreshes address the right slot.
-                _cells.Add(MakeCell(new Vector2i(x, shown[i]), new Vector2(left + x * size2, -i * size2), size2 - Gap,
+                _cells.Add(MakeCell(new Vector2i(x, shown[i]), new Vector2(left + x * fitted, -i * fitted), fitted - Gap,
                     model));
             }
         }

@@ -80,7 +80,7 @@ namespace LorsaVel.TIMS
 
 		public static List<BaseChest> Find(Player player, List<CraftingStation> benches, Vector3 from, bool delivering = false)
 		{
-			var player2 = Game.instance.GetPlayerProfile().GetPlayerID();
+			var playerId = Game.instance.GetPlayerProfile().GetPlayerID();
 
 			All.RemoveAll(container => container == null);
 			var result = new List<BaseChest>();
@@ -91,7 +91,7 @@ namespace LorsaVel.TIMS
 
 				// The interior test keeps an indoor search from reaching outdoor chests, and the
 				// reverse; Other holds the delivery owner when MayUse needed one.
-				if (ChestRules.Save(container) is ZDO save && container.GetInventory() != null && (Base.Covers(benches, point) || Travels(container) && IsInRange(point, from)) && Character.InInterior(point) == Character.InInterior(from) && MayUse(container, player2, delivering, out var other))
+				if (ChestRules.Save(container) is ZDO save && container.GetInventory() != null && (Base.Covers(benches, point) || Travels(container) && IsInRange(point, from)) && Character.InInterior(point) == Character.InInterior(from) && MayUse(container, playerId, delivering, out var other))
 					result.Add(new BaseChest { Container = container, Save = save, Distance = Vector3.Distance(from, point), Other = other });
 			}
 
@@ -100,7 +100,7 @@ namespace LorsaVel.TIMS
 
 		public static List<BaseChest> FindTravelling(Player player, bool delivering = false)
 		{
-			long player2 = Game.instance.GetPlayerProfile().GetPlayerID();
+			long playerId = Game.instance.GetPlayerProfile().GetPlayerID();
 
 			All.RemoveAll(container => container == null);
 			var result = new List<BaseChest>();
@@ -108,7 +108,7 @@ namespace LorsaVel.TIMS
 			foreach (var container in All)
 			{
 				// No distance or interior test here, so Distance stays zero.
-				if (ChestRules.Save(container) is ZDO save && container.GetInventory() != null && Travels(container) && MayUse(container, player2, delivering, out long other))
+				if (ChestRules.Save(container) is ZDO save && container.GetInventory() != null && Travels(container) && MayUse(container, playerId, delivering, out long other))
 					result.Add(new BaseChest { Container = container, Save = save, Other = other });
 			}
 

@@ -901,8 +901,8 @@ namespace LorsaVel.TIMS
       if (_text == before) { _moves.RemoveAt(_moves.Count - 1); return; }
 
       // Opens the way to where it landed.
-      for (Node groping = _after.Tree.FindLine(line)?.Parent;
-        groping != null; groping = groping.Parent) _after.Open.Add(groping.Key);
+      for (Node parent = _after.Tree.FindLine(line)?.Parent;
+        parent != null; parent = parent.Parent) _after.Open.Add(parent.Key);
       Show(_after);
     }
 

@@ -68,18 +68,18 @@ namespace LorsaVel.TIMS
         // goes on the face of its longest even run.
         private void PlaceOnCart(Vagon cart)
         {
-            Transform truck = cart.transform;
+            Transform carriage = cart.transform;
 
             // Derived from where the cart is pulled from.
             Vector3 pointing = cart.m_attachPoint != null
-                ? truck.InverseTransformPoint(cart.m_attachPoint.position)
+                ? carriage.InverseTransformPoint(cart.m_attachPoint.position)
                 : Vector3.forward;
             // The pull direction is snapped to its larger horizontal axis, so an attach point at
             // (0.3, 0, -2) gives (0, 0, -1) before the chosen side turns it.
             Vector3 local = Mathf.Abs(pointing.x) > Mathf.Abs(pointing.z)
                 ? new Vector3(Mathf.Sign(pointing.x), 0f, 0f)
                 : new Vector3(0f, 0f, Mathf.Sign(pointing.z));
-            Vector3 forward = truck.TransformDirection(Facing(local, _side));
+            Vector3 forward = carriage.TransformDirection(Facing(local, _side));
 
             Vector3 along = transform.position;
 
@@ -101,7 +101,7 @@ namespace LorsaVel.TIMS
             {
                 // Each ray starts 4 out along forward and points back, so a nearest hit at
                 // distance d means the cart reaches 4 - d out. Heights with no hit are left out.
-                Ray beam = new Ray(along + truck.up * height + forward * 4f, -forward);
+                Ray beam = new Ray(along + carriage.up * height + forward * 4f, -forward);
                 float nearest = float.MaxValue;
                 foreach (Collider part in bed)
                 {
@@ -121,7 +121,7 @@ namespace LorsaVel.TIMS
             // These are used when no ray hits: centred on the chest, 0.5 out and 0.35 tall.
             float sideways = 0f;
             float depth = 0.5f;
-            float seffin = 0.35f;
+            float tall = 0.35f;
 
             if (reach.Count > 0)
             {
@@ -135,10 +135,10 @@ namespace LorsaVel.TIMS
                 // its farthest reach. Its height is 0.04 per sample, so 10 samples give 0.4.
                 sideways = (bedplanks.Min(at => at.x) + bedplanks.Max(at => at.x)) / 2f;
                 depth = bedplanks.Max(at => at.y);
-                seffin = bedplanks.Count * 0.04f;
+                tall = bedplanks.Count * 0.04f;
             }
 
-            Show(Arrange(0.9f, seffin), along + truck.up * sideways + forward * (depth + Thin), forward, truck.up,
+            Show(Arrange(0.9f, tall), along + carriage.up * sideways + forward * (depth + Thin), forward, carriage.up,
                 Thin + Sunk, Vector3.one * transform.lossyScale.x);
         }
 

@@ -209,10 +209,10 @@ namespace LorsaVel.TIMS
         string accepts = Accepts(save);
         if (accepts != null)
         {
-          int break_ = __result.IndexOf('\n');
+          int lineBreak = __result.IndexOf('\n');
           // Goes before the first line break, or at the end when there is none: "Box (2/18)\n[E]
           // Open" becomes "Box (2/18)\nAccepts: ...\n[E] Open".
-          __result = __result.Insert(break_ < 0 ? __result.Length : break_, "\nAccepts: " + accepts);
+          __result = __result.Insert(lineBreak < 0 ? __result.Length : lineBreak, "\nAccepts: " + accepts);
         }
       }
     }

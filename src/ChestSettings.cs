@@ -192,7 +192,7 @@ internal class ChestSettings
     private void ChooseIcon(Node line)
     {
         // Choosing the current icon again clears it.
-        Node icon = (object)ChestLabel.GetIcon(_zdo) == line ? null : line;
+        Node icon = ChestLabel.GetIcon(_zdo) == line ? null : line;
 
         ChestLabel.SetIcon(_zdo, icon);
         _icons.Show(_lines, new[] { icon }, false);

@@ -153,17 +153,17 @@ namespace LorsaVel.TIMS
 		//      For each: the category, with the group in it or null
 		/// </returns>
 		/// </summary>
-		public System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, string>> Places()
+		public IEnumerable<KeyValuePair<string, string>> Places()
 		{
 			foreach (Node category in Categories)
 			{
-				yield return new System.Collections.Generic.KeyValuePair<string, string>(category.Name, (string)null);
+				yield return new KeyValuePair<string, string>(category.Name, null);
 				// Lines are items, not places, so they are left out. An Other group that Build
 				// added by itself (IsRest) is also left out, while a group that was already called
 				// Other is kept.
 				foreach (Node child in category.Children.Where(child => !child.IsLine && !child.IsRest))
 				{
-					yield return new System.Collections.Generic.KeyValuePair<string, string>(category.Name, child.Name);
+					yield return new KeyValuePair<string, string>(category.Name, child.Name);
 				}
 			}
 		}

@@ -92,9 +92,9 @@ namespace LorsaVel.TIMS
 			// A nonzero x in away makes x the depth axis and z the across axis; otherwise z is
 			// depth and x is across. The sign of that away component flips depth so that larger
 			// values lie further along away.
-			bool whipped = away.x != 0;
-			float deepest = Depths(corners, whipped, whipped ? away.x : away.z,
-				(whipped ? middle.z : middle.x) - wide / 2f, middle.y - tall / 2f,
+			bool alongX = away.x != 0;
+			float deepest = Depths(corners, alongX, alongX ? away.x : away.z,
+				(alongX ? middle.z : middle.x) - wide / 2f, middle.y - tall / 2f,
 				wide, tall, 48, 48).Max();
 			// Depths leaves uncovered cells at negative infinity, so the maximum stays there only
 			// when no triangle covered any of the 48 by 48 cell centres.
@@ -104,11 +104,11 @@ namespace LorsaVel.TIMS
 		/// The deepest depth that a quarter of all samples share within a flat margin, or nothing when none do.
 		public static float? Feel(List<Vector3> corners, Vector3 away, Vector3 middle, float size)
 		{
-			bool whipped = away.x != 0;
-			float sign = whipped ? away.x : away.z;
-			float wide = size, tall = size, start = (whipped ? middle.z : middle.x) - wide / 2f, bottom = middle.y - tall / 2f;
+			bool alongX = away.x != 0;
+			float sign = alongX ? away.x : away.z;
+			float wide = size, tall = size, start = (alongX ? middle.z : middle.x) - wide / 2f, bottom = middle.y - tall / 2f;
 
-			float[] cell = Depths(corners, whipped, sign, start, bottom, wide, tall, Samples, Samples);
+			float[] cell = Depths(corners, alongX, sign, start, bottom, wide, tall, Samples, Samples);
 			// Covered depths are sorted deepest first, and the first run of window values spanning
 			// at most Flat is returned by its first value. With 256 cells the window is 64, so
 			// fewer than 64 covered cells give null. For example, with sorted depths 0.50 followed
@@ -130,12 +130,12 @@ namespace LorsaVel.TIMS
 		/// The longest run of flat rows, with its lean and its depth.
 		public static Band Clear(List<Vector3> corners, Vector3 away, Vector3 middle, float wide, float bottom, float top)
 		{
-			bool whipped = away.x != 0;
+			bool alongX = away.x != 0;
 			// Sixty-four rows split the height, so step is the height of one row; 24 columns run
 			// across.
 			float step = (top - bottom) / 64;
-			float[] cell = Depths(corners, whipped, whipped ? away.x : away.z,
-				(whipped ? middle.z : middle.x) - wide / 2f, bottom, wide, top - bottom, 24, 64);
+			float[] cell = Depths(corners, alongX, alongX ? away.x : away.z,
+				(alongX ? middle.z : middle.x) - wide / 2f, bottom, wide, top - bottom, 24, 64);
 			var level = new float?[64];
 			for (int row = 0; row < 64; row++)
 			{
@@ -201,14 +201,14 @@ namespace LorsaVel.TIMS
 				for (int row = firstRow; row <= lastRow; row++)
 					for (int column = firstColumn; column <= lastColumn; column++)
 					{
-						float samplex = left + (column + 0.5f) * cellWide, sampley = bottom + (row + 0.5f) * cellTall;
-						// one3x and twox are the barycentric weights of two and three. Dividing by
-						// the signed area makes the inside test hold for either winding, and a
-						// centre lying on an edge counts as inside.
-						float one3x = ((samplex - one.x) * (three.y - one.y) - (three.x - one.x) * (sampley - one.y)) / area;
-						float twox = ((two.x - one.x) * (sampley - one.y) - (samplex - one.x) * (two.y - one.y)) / area;
-						if (one3x < 0 || twox < 0 || one3x + twox > 1) continue;
-						float z = one.z + one3x * (two.z - one.z) + twox * (three.z - one.z);
+						float sampleX = left + (column + 0.5f) * cellWide, sampleY = bottom + (row + 0.5f) * cellTall;
+						// twoWeight and threeWeight are the barycentric weights of two and three.
+						// Dividing by the signed area makes the inside test hold for either winding,
+						// and a centre lying on an edge counts as inside.
+						float twoWeight = ((sampleX - one.x) * (three.y - one.y) - (three.x - one.x) * (sampleY - one.y)) / area;
+						float threeWeight = ((two.x - one.x) * (sampleY - one.y) - (sampleX - one.x) * (two.y - one.y)) / area;
+						if (twoWeight < 0 || threeWeight < 0 || twoWeight + threeWeight > 1) continue;
+						float z = one.z + twoWeight * (two.z - one.z) + threeWeight * (three.z - one.z);
 						int index = row * columns + column;
 						// Where triangles overlap, the cell keeps the greatest depth, which is the
 						// surface furthest along away.

@@ -17,7 +17,6 @@ using Jotunn.Managers;
 using Jotunn.Utils;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace LorsaVel.TIMS
@@ -147,20 +146,20 @@ namespace LorsaVel.TIMS
         {
             // Jotunn makes its stock button at zero anchors, then Place re-parents and re-anchors
             // it to the top-left layout used by every other piece here.
-            GameObject tb = GUIManager.Instance.CreateButton(string.Empty, parent,
+            GameObject made = GUIManager.Instance.CreateButton(string.Empty, parent,
                 Vector2.zero, Vector2.zero, Vector2.zero, width, height);
-            Place(tb.transform as RectTransform, parent, topLeft, width, height);
+            Place(made.transform as RectTransform, parent, topLeft, width, height);
             // The stock legacy Text child is destroyed at once, not at the end of the frame, so
             // only the TextMeshPro label below shows.
-            Object.DestroyImmediate(tb.GetComponentInChildren<Text>(true).gameObject);
+            Object.DestroyImmediate(made.GetComponentInChildren<Text>(true).gameObject);
 
-            TMP_Text label = Label(tb.transform, Vector2.zero, width, height, 18,
+            TMP_Text label = Label(made.transform, Vector2.zero, width, height, 18,
                 TextAlignmentOptions.Center);
             label.text = text;
             label.color = GUIManager.Instance.ValheimOrange;
 
-            Button button = tb.GetComponent<Button>();
-            button.onClick.AddListener(new UnityAction(() => onClick()));
+            Button button = made.GetComponent<Button>();
+            button.onClick.AddListener(() => onClick());
             return button;
         }
 
@@ -201,7 +200,7 @@ namespace LorsaVel.TIMS
             colors.normalColor = colors.selectedColor = Color.clear;
             colors.pressedColor = colors.highlightedColor = new Color(1f, 1f, 1f, 0.08f);
             button.colors = colors;
-            button.onClick.AddListener(new UnityAction(() => onClick()));
+            button.onClick.AddListener(() => onClick());
 
             // The label starts at height + 4, which clears the tick box of side height at the
             // row's left.
