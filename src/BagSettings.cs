@@ -150,7 +150,7 @@ internal class BagSettings : MonoBehaviour
     private static void Legend(Transform page, SlotMark mark, string text, Vector2 topLeft)
     {
         // The legend swatch uses the same tint as a marked slot, so it matches the grid.
-        Ui.Picture(page, topLeft + new Vector2(0f, -2f), 22f, Ui.Art("stain.png")).color = SlotTint.ColorOf(mark, 0.85f);
+        Ui.Picture(page, topLeft + new Vector2(0f, -2f), 22f, Ui.Art("stain.png")).color = SlotTint.ColorOf(mark, SlotTint.Strong);
         Ui.Label(page, topLeft + new Vector2(28f, 0f), 400f, 26f).text = text;
     }
 
@@ -302,7 +302,7 @@ internal class BagSettings : MonoBehaviour
         cell.Icon.preserveAspect = true;
         // The stack text sits in a 20-unit strip along the bottom edge of the square.
         cell.Amount = Ui.Label(square, new Vector2(0f, 20f - size), size, 20f, 14, TextAlignmentOptions.Center);
-        cell.Tint = SlotTint.Add(square.gameObject, 0.85f);
+        cell.Tint = SlotTint.Add(square.gameObject, SlotTint.Strong);
         return cell;
     }
 

@@ -257,7 +257,7 @@ namespace LorsaVel.TIMS
     {
       // After Reset the default text stands in for the file. Carriage returns are stripped so its
       // lines match.
-      _text = _reset ? "# Moves items into a storage category. One per line, first match wins:\n#\n#   item = category\n#   mod/item = category\n#   mod/item = category / group\n#   mod/item = category / group > entry\n#\n# Item is the prefab name. * stands for any text. A category or\n# group that does not exist yet is added. The group and the entry can each be left out.\n# Items with the same entry show as that one entry in the chest menu.\n# {word} also stands for any text, and can be used in the entry to make one for each.\n#\n#   BoneFragments = Crafting Parts\n#   Epic Loot/*_Unidentified = Misc > Unidentified\n#   Epic Loot/{kind}_*_ShardStone = Enchanting / Shardstones > {kind} Shardstones\n#   Warfare/* = Warfare\n#\n# One line can put the categories in another order. Any it leaves out come after.\n#\n#   @order = Food, Meads, Weapons\n".Replace("\r", "") : CategoryFile.Text;
+      _text = _reset ? CategoryOverrides.Template.Replace("\r", "") : CategoryFile.Text;
       // Moves are replayed in the order they were made, each working on the text the previous one
       // left.
       foreach (var move in _moves) _text = Make(move, _text);

@@ -71,7 +71,7 @@ internal static class CategoryFile
         {
             return;
         }
-        _nextLook = Time.time + 3f;
+        _nextLook = Time.time + LookEvery;
 
         // Saving the file without edits gives it a new write time, so Read reloads it; comparing
         // the text keeps that reload from being broadcast.
@@ -175,28 +175,7 @@ internal static class CategoryFile
             // _written, so the lines below load it and report on it.
             if (!File.Exists(FilePath))
             {
-                Text = Clean(
-@"# Moves items into a storage category. One per line, first match wins:
-#
-#   item = category
-#   mod/item = category
-#   mod/item = category / group
-#   mod/item = category / group > entry
-#
-# Item is the prefab name. * stands for any text. A category or
-# group that does not exist yet is added. The group and the entry can each be left out.
-# Items with the same entry show as that one entry in the chest menu.
-# {word} also stands for any text, and can be used in the entry to make one for each.
-#
-#   BoneFragments = Crafting Parts
-#   Epic Loot/*_Unidentified = Misc > Unidentified
-#   Epic Loot/{kind}_*_ShardStone = Enchanting / Shardstones > {kind} Shardstones
-#   Warfare/* = Warfare
-#
-# One line can put the categories in another order. Any it leaves out come after.
-#
-#   @order = Food, Meads, Weapons
-");
+                Text = Clean(CategoryOverrides.Template);
                 File.WriteAllText(FilePath, Text.Replace("\n", Environment.NewLine));
             }
 

@@ -102,9 +102,9 @@ internal class ChestBoard
         // Icon size and offset are turned to pixels at the same 640 a metre, with the offset
         // measured from the texture's middle. Example: IconAt.x 0.1 on a 320-pixel board puts
         // center at 224.
-        var art = Mathf.RoundToInt(layout.Icon * 640f);
-        var center = width / 2 + Mathf.RoundToInt(layout.IconAt.x * 640f);
-        var middle = height / 2 + Mathf.RoundToInt(layout.IconAt.y * 640f);
+        var art = Mathf.RoundToInt(layout.Icon * BoardPaint.PerMeter);
+        var center = width / 2 + Mathf.RoundToInt(layout.IconAt.x * BoardPaint.PerMeter);
+        var middle = height / 2 + Mathf.RoundToInt(layout.IconAt.y * BoardPaint.PerMeter);
         // Without a picture only the size matters, so such boards of one size share a single
         // material whatever their icon.
         var key = picture != null ? $"{width} {height} {art} {center} {middle} {icon}" : $"{width} {height}";
@@ -124,7 +124,7 @@ internal class ChestBoard
     }
 
     /// <summary>The board size in pixels, at 640 a metre, in whole sets of 8 pixels and never fewer than 8.</summary>
-    private static int Pixels(float meters) => Math.Max(8, Mathf.RoundToInt(meters * 640f / 8f) * 8);
+    private static int Pixels(float meters) => Math.Max(8, Mathf.RoundToInt(meters * BoardPaint.PerMeter / 8f) * 8);
 
     /// <summary>The material boards are painted on, copied from the first Standard one of the game's Dandelion, or a plain sprite material if there is none.</summary>
     private static Material Wood()

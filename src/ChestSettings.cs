@@ -64,7 +64,7 @@ internal class ChestSettings
 
         Ui.Label(namePart, new Vector2(margin, -62), 70, 32, 18, TextAlignmentOptions.MidlineLeft).text = "Name";
         settings._name = Ui.TextBox(namePart, new Vector2(margin + 70, -62), 360, 32, string.Empty);
-        settings._name.characterLimit = 100;
+        settings._name.characterLimit = ChestLabel.LongestName;
 
         settings._name.onValidateInput = (text, at, letter) => ChestLabel.IsAllowed(letter) ? letter : '\0';
         settings._name.onValueChanged.AddListener(name => ChestLabel.SetName(settings._zdo, name));

@@ -817,7 +817,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             // Null answers are dropped and CreatureBiomes.Position orders the rest, so the
             // earliest biome wins; with nothing left the group is Other Creatures.
             return problems.Where(group => group != null).OrderBy(CreatureBiomes.Position).FirstOrDefault()
-                   ?? "Other Creatures";
+                   ?? CreatureBiomes.Unknown;
         }
 
         public IEnumerable<string> CreatureRows()

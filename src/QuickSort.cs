@@ -144,7 +144,7 @@ namespace LorsaVel.TIMS
                     foreach (Chest chest in plan.Keys) BaseChests.Ask(chest.Container);
 
                     // Waits at most two seconds for the chests to answer.
-                    float until = Time.time + 2f;
+                    float until = Time.time + BaseChests.LongestWait;
                     while (Time.time < until && plan.Keys.Any(chest => BaseChests.IsWaiting(chest.Container))) yield return null;
 
                     // Stops if an item has been picked up meanwhile.

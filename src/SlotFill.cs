@@ -135,7 +135,7 @@ internal static class SlotFill
 
       // Chests that do not answer within two seconds are skipped below, because they are not
       // ready.
-      var until = Time.time + 2f;
+      var until = Time.time + BaseChests.LongestWait;
 
       while (Time.time < until && chests.Any(chest => BaseChests.IsWaiting(chest.Container)))
         yield return null;
