@@ -303,7 +303,7 @@ namespace LorsaVel.TIMS
       ItemTree.Arrange(tidied, new List<string>());
       // Any old @order line is removed first, so at most one remains. If Arrange would give A, B
       // but AFTER shows B, A, the line reads "@order = B, A".
-      text = CategoryFile.Without(text, "@order");
+      text = CategoryFile.Without(text, CategoryOverrides.OrderName);
       return tidied.SequenceEqual(named) ? text
         : CategoryFile.With(text, "@order = " + string.Join(", ",
           named.Select(category => category.Name).ToArray()));

@@ -256,7 +256,7 @@ namespace LorsaVel.TIMS
             foreach (MeshFilter piece in part.GetComponentsInChildren<MeshFilter>(true))
             {
                 // Our own boards are among the meshes.
-                if (piece.sharedMesh == null || piece.name == "TIMS board")
+                if (piece.sharedMesh == null || piece.name == ChestBoard.Name)
                 {
                     continue;
                 }

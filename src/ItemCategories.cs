@@ -490,7 +490,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             // B's counts.
             if (!_items.TryGetValue(name, out ItemDrop drop) || !_resolving.Add(name))
             {
-                return Make("Misc", "unresolved", null, null);
+                return Make(ItemCategory.Misc, "unresolved", null, null);
             }
 
             Result result = Resolve(name, drop.m_itemData.m_shared);
@@ -509,7 +509,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             string mod = _modOf(name);
             // The shipped list wins, except that a plant which is also grown is left to the rules.
             if (_shipped.TryGet(mod, name, out string shipped, out string shippedGroup, out string shippedEntry) &&
-                (shipped != "Plants" || !_planted.ContainsKey(name)))
+                (shipped != ItemCategory.Plants || !_planted.ContainsKey(name)))
             {
                 return Make(OneSpelling(shipped), "shipped override", shippedEntry, shippedGroup);
             }
@@ -525,7 +525,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             // in Trophies.
             if (shared.m_itemType != ItemDrop.ItemData.ItemType.Trophy && _summons.TryGetValue(name, out string boss))
             {
-                return Make("Boss Items", "summons " + boss);
+                return Make(ItemCategory.BossItems, "summons " + boss);
             }
 
             // Only a boss-only drop: anything a tree, rock, creature or recipe also yields goes on
@@ -533,7 +533,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             if (_bossDrops.TryGetValue(name, out string dropper) && wood + rock + creature <= 0f &&
                 !_madeFrom.ContainsKey(name))
             {
-                return Make("Boss Items", "only dropped by " + dropper);
+                return Make(ItemCategory.BossItems, "only dropped by " + dropper);
             }
 
             // A mod's loose material says what it is in its name.
@@ -541,22 +541,22 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             {
                 if (UncutName.IsMatch(name))
                 {
-                    return Make("Minerals", "uncut by name");
+                    return Make(ItemCategory.Minerals, "uncut by name");
                 }
 
                 if (OreName.IsMatch(name))
                 {
-                    return Make("Minerals", "ore by name");
+                    return Make(ItemCategory.Minerals, "ore by name");
                 }
 
                 if (IngotName.IsMatch(name))
                 {
-                    return Make("Ingot", "metal by name");
+                    return Make(ItemCategory.Ingot, "metal by name");
                 }
 
                 if (MagicName.IsMatch(name))
                 {
-                    return Make("Enchanting", "magic by name");
+                    return Make(ItemCategory.Enchanting, "magic by name");
                 }
             }
 
@@ -566,12 +566,12 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             {
                 if (name.StartsWith("Mushroom", StringComparison.Ordinal))
                 {
-                    return Make("Plants", "raw mushroom");
+                    return Make(ItemCategory.Plants, "raw mushroom");
                 }
 
                 if (_regrowing.TryGetValue(name, out string wildOn))
                 {
-                    return Make("Plants", "regrows on " + wildOn);
+                    return Make(ItemCategory.Plants, "regrows on " + wildOn);
                 }
             }
 
@@ -582,107 +582,107 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
 
             if (_upgrades.Contains(name))
             {
-                return Make("Enchanting", "upgrades gear");
+                return Make(ItemCategory.Enchanting, "upgrades gear");
             }
 
             // Tied to one prefab name and only while it is a Material; the group is set here, so
             // GroupOf is skipped for it.
             if (name == "Demister" && shared.m_itemType == ItemDrop.ItemData.ItemType.Material)
             {
-                return Make("Enchanting", "made into a gem", null, "Gems");
+                return Make(ItemCategory.Enchanting, "made into a gem", null, "Gems");
             }
 
             if (_unfinished.Contains(name))
             {
-                return Make("Crafting Parts", "bakes into something that is not food");
+                return Make(ItemCategory.CraftingParts, "bakes into something that is not food");
             }
 
             if (name.StartsWith("Mold", StringComparison.Ordinal))
             {
-                return Make("Crafting Parts", "mould by name");
+                return Make(ItemCategory.CraftingParts, "mould by name");
             }
 
             if (_saddles.Contains(name))
             {
-                return Make("Tools", "saddle");
+                return Make(ItemCategory.Tools, "saddle");
             }
 
             if (_siegeAmmo.Contains(name))
             {
-                return Make("Ammo", "catapult ammo");
+                return Make(ItemCategory.Ammo, "catapult ammo");
             }
 
             if (_feasts.Contains(name))
             {
-                return Make("Food", "places a feast");
+                return Make(ItemCategory.Food, "places a feast");
             }
 
             // Any sale value wins before ore, ingot, cooking and drop scores are looked at.
             if (shared.m_value > 0)
             {
-                return Make("Valuables", "sells for " + shared.m_value);
+                return Make(ItemCategory.Valuables, "sells for " + shared.m_value);
             }
 
             if (_ores.Contains(name))
             {
-                return Make("Minerals", "smelted with coal");
+                return Make(ItemCategory.Minerals, "smelted with coal");
             }
 
             if (_ingots.Contains(name))
             {
-                return Make("Ingot", "comes out of a coal smelter");
+                return Make(ItemCategory.Ingot, "comes out of a coal smelter");
             }
 
             if (_cookable.Contains(name))
             {
-                return Make("Food", "cooks into food");
+                return Make(ItemCategory.Food, "cooks into food");
             }
 
             // A planting cost that also falls from standing trees still counts as a crop, but one
             // that comes off logs or rocks goes on to Wood or Stone.
             if (logs <= 0f && rock <= 0f && _plantingCost.TryGetValue(name, out string planting))
             {
-                return Make("Crops", "plants " + planting);
+                return Make(ItemCategory.Crops, "plants " + planting);
             }
 
             // Ties favour wood, then rock: wood 0.5, rock 0.5 and creature 0.5 give Wood; rock 0.5
             // and creature 0.5 give Stone.
             if (wood > 0f && wood >= rock && wood >= creature)
             {
-                return Make("Wood", "mostly from trees");
+                return Make(ItemCategory.Wood, "mostly from trees");
             }
 
             if (rock > 0f && rock >= creature)
             {
-                return Make("Stone", "mostly mined");
+                return Make(ItemCategory.Stone, "mostly mined");
             }
 
             if (creature > 0f)
             {
-                return Make("Creature", "mostly from creatures");
+                return Make(ItemCategory.Creature, "mostly from creatures");
             }
 
             if (_fermenterIn.Contains(name))
             {
-                return Make("Meads", "goes in a fermenter");
+                return Make(ItemCategory.Meads, "goes in a fermenter");
             }
 
             if (_regrowing.TryGetValue(name, out string regrowsOn))
             {
-                return Make("Plants", "regrows on " + regrowsOn);
+                return Make(ItemCategory.Plants, "regrows on " + regrowsOn);
             }
 
             // Only a mod's item can be a crystal by name; game crystals are placed by the shipped
             // list.
             if (mod.Length > 0 && CrystalName.IsMatch(name))
             {
-                return Make("Minerals", "crystal by name");
+                return Make(ItemCategory.Minerals, "crystal by name");
             }
 
             // Ingredients decide first; only a Misc answer lets use decide, and if nothing uses
             // the item either, the Misc answer stands.
             Result made = FromIngredients(name);
-            return made.Category == "Misc" && FromUse(name, out Result used) ? used : made;
+            return made.Category == ItemCategory.Misc && FromUse(name, out Result used) ? used : made;
         }
 
         // The group a result is shown under, where there is a split worth making. Judged from what the
@@ -693,13 +693,13 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             // Plants, and for any spelling only an override list uses.
             switch (category)
             {
-                case "Weapons":
+                case ItemCategory.Weapons:
                     return WeaponGroup(name, shared);
-                case "Armor":
+                case ItemCategory.Armor:
                     return ArmorGroup(shared.m_itemType);
-                case "Ammo":
+                case ItemCategory.Ammo:
                     return AmmoGroup(name, shared);
-                case "Minerals":
+                case ItemCategory.Minerals:
                     // Checked in this order, so a name with both Uncut and Ore gets Uncut Gems,
                     // and a coal-smelted input named Crystal still gets Ores.
                     if (UncutName.IsMatch(name))
@@ -707,7 +707,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                     if (_ores.Contains(name) || OreName.IsMatch(name))
                         return "Ores";
                     return CrystalName.IsMatch(name) ? "Crystals" : "Other Minerals";
-                case "Enchanting":
+                case ItemCategory.Enchanting:
                     if (_upgrades.Contains(name))
                         return "Upgrade Idols";
                     // MagicKind finds the leftmost word and tries ShardStone before Shard:
@@ -715,7 +715,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                     // "socket", so Gems; no word gives Supplies.
                     Match kind = MagicKind.Match(name);
                     return kind.Success ? MagicKinds[kind.Value.ToLowerInvariant()] : "Supplies";
-                case "Tools":
+                case ItemCategory.Tools:
                     // Saddle beats torch, torch beats pickaxe skill, and only then does having
                     // build pieces split building tools from hand tools.
                     if (_saddles.Contains(name))
@@ -725,7 +725,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                     if (shared.m_skillType == Skills.SkillType.Pickaxes)
                         return "Pickaxes";
                     return shared.m_buildPieces != null ? "Building Tools" : "Hand Tools";
-                case "Food":
+                case ItemCategory.Food:
                     // Fish and feast items come first; a raw input of a cooking station is Raw and
                     // Uncooked even when it could be eaten as it is.
                     if (shared.m_itemType == ItemDrop.ItemData.ItemType.Fish)
@@ -741,9 +741,9 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                         return "Meals";
                     // Eaten as it comes or used in cooking; anything else is left raw.
                     return eaten || _usedFor.ContainsKey(name) ? "Ingredients" : "Raw and Uncooked";
-                case "Meads":
+                case ItemCategory.Meads:
                     return _fermenterIn.Contains(name) ? "Mead Bases" : "Ready to Drink";
-                case "Crops":
+                case ItemCategory.Crops:
                     // A seed-like name wins over everything, then being harvested, then being a
                     // planting cost; a crop that is none of these, as one reached through an
                     // override, is Processed.
@@ -751,7 +751,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                         : _planted.ContainsKey(name) ? "Harvest"
                         : _plantingCost.ContainsKey(name) ? "Seeds"
                         : "Processed";
-                case "Crafting Parts":
+                case ItemCategory.CraftingParts:
                     if (name.StartsWith("Mold", StringComparison.Ordinal))
                     {
                         return "Moulds";
@@ -765,17 +765,17 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                     // One ingredient judged Ingot is enough for Metal Parts, even beside other
                     // kinds; this recurses through ByRule for each part.
                     return _madeFrom.TryGetValue(name, out List<KeyValuePair<string, int>> parts) &&
-                           parts.Any(part => ByRule(part.Key).Category == "Ingot")
+                           parts.Any(part => ByRule(part.Key).Category == ItemCategory.Ingot)
                         ? "Metal Parts"
                         : "Materials";
-                case "Creature":
-                case "Trophies":
+                case ItemCategory.Creature:
+                case ItemCategory.Trophies:
                     return CreatureGroup(name);
-                case "Valuables":
+                case ItemCategory.Valuables:
                     return "Treasure";
-                case "Misc":
+                case ItemCategory.Misc:
                     return "Odds and Ends";
-                case "Boss Items":
+                case ItemCategory.BossItems:
                     // Trophies apart, what summons a boss is kept apart from what a boss leaves behind.
                     return shared.m_itemType == ItemDrop.ItemData.ItemType.Trophy ? "Boss Trophies"
                         : _summons.ContainsKey(name) ? "Summoning" : "Rewards";
@@ -810,7 +810,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             else if (_madeFrom.TryGetValue(name, out List<KeyValuePair<string, int>> parts))
             {
                 // Nothing drops one, so where it is found is what is made of it.
-                problems.AddRange(parts.Select(part => ByRule(part.Key)).Where(part => part.Category == "Creature")
+                problems.AddRange(parts.Select(part => ByRule(part.Key)).Where(part => part.Category == ItemCategory.Creature)
                     .Select(part => part.Group));
             }
 
@@ -963,12 +963,12 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                             ItemDrop.ItemData.SharedData make = item.m_itemData.m_shared;
                             // Other outputs are judged by ByType alone, so a recipe output with no
                             // type rule is skipped, as is any output that is a crop.
-                            if (!ByType(used, make, out Result kind) || kind.Category == "Crops")
+                            if (!ByType(used, make, out Result kind) || kind.Category == ItemCategory.Crops)
                             {
                                 continue;
                             }
 
-                            cooked = kind.Category == "Food" || kind.Category == "Meads";
+                            cooked = kind.Category == ItemCategory.Food || kind.Category == ItemCategory.Meads;
                         }
 
                         if (cooked)
@@ -988,8 +988,8 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             // Food needs a strict majority: 3 food uses and 2 gear uses give Food; 2 and 2 give
             // Crafting Parts. The result is only used when at least one use was counted.
             result = food > other
-                ? Make("Food", "used to make food, such as " + aFood, null, null)
-                : Make("Crafting Parts", "used to make gear, such as " + aOther, null, null);
+                ? Make(ItemCategory.Food, "used to make food, such as " + aFood, null, null)
+                : Make(ItemCategory.CraftingParts, "used to make gear, such as " + aOther, null, null);
             return food + other > 0;
         }
 
@@ -1141,18 +1141,18 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             switch (shared.m_itemType)
             {
                 case ItemDrop.ItemData.ItemType.Trophy:
-                    result = Make("Trophies", by);
+                    result = Make(ItemCategory.Trophies, by);
                     return true;
                 case ItemDrop.ItemData.ItemType.Fish:
-                    result = Make("Food", by);
+                    result = Make(ItemCategory.Food, by);
                     return true;
                 case ItemDrop.ItemData.ItemType.Ammo:
                 case ItemDrop.ItemData.ItemType.AmmoNonEquipable:
-                    result = Make("Ammo", by);
+                    result = Make(ItemCategory.Ammo, by);
                     return true;
                 case ItemDrop.ItemData.ItemType.Torch:
                 case ItemDrop.ItemData.ItemType.Tool:
-                    result = Make("Tools", by);
+                    result = Make(ItemCategory.Tools, by);
                     return true;
                 case ItemDrop.ItemData.ItemType.Shield:
                 case ItemDrop.ItemData.ItemType.Helmet:
@@ -1162,7 +1162,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                 case ItemDrop.ItemData.ItemType.Shoulder:
                 case ItemDrop.ItemData.ItemType.Utility:
                 case ItemDrop.ItemData.ItemType.Trinket:
-                    result = Make("Armor", by);
+                    result = Make(ItemCategory.Armor, by);
                     return true;
                 case ItemDrop.ItemData.ItemType.OneHandedWeapon:
                 case ItemDrop.ItemData.ItemType.Bow:
@@ -1175,7 +1175,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                                 shared.m_skillType == Skills.SkillType.Farming;
                     // Tool-like weapons become Tools, which GroupOf then splits into Pickaxes,
                     // Building Tools and the rest.
-                    result = Make(tool ? "Tools" : "Weapons", by + ", skill " + shared.m_skillType);
+                    result = Make(tool ? ItemCategory.Tools : ItemCategory.Weapons, by + ", skill " + shared.m_skillType);
                     return true;
                 default:
                     // For every other type: build pieces, fermenter output, grown crop, food
@@ -1183,25 +1183,25 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                     // returns false.
                     if (shared.m_buildPieces != null)
                     {
-                        result = Make("Tools", "builds things");
+                        result = Make(ItemCategory.Tools, "builds things");
                         return true;
                     }
 
                     if (_fermenterOut.Contains(name))
                     {
-                        result = Make("Meads", "comes out of a fermenter");
+                        result = Make(ItemCategory.Meads, "comes out of a fermenter");
                         return true;
                     }
 
                     if (_planted.TryGetValue(name, out string grownFrom))
                     {
-                        result = Make("Crops", "grown from " + grownFrom);
+                        result = Make(ItemCategory.Crops, "grown from " + grownFrom);
                         return true;
                     }
 
                     if (shared.m_food > 0f || shared.m_foodStamina > 0f || shared.m_foodEitr > 0f)
                     {
-                        result = Make("Food", "has food value");
+                        result = Make(ItemCategory.Food, "has food value");
                         return true;
                     }
 
@@ -1214,8 +1214,8 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
                         // it and no pickable regrows it; otherwise it is Food with a reason saying
                         // which.
                         result = shared.m_consumeStatusEffect != null && !foraged
-                            ? Make("Meads", "consumable with an effect, no food value")
-                            : Make("Food", foraged ? "consumable found in the wild"
+                            ? Make(ItemCategory.Meads, "consumable with an effect, no food value")
+                            : Make(ItemCategory.Food, foraged ? "consumable found in the wild"
                                 : "consumable, no food value or effect");
                         return true;
                     }
@@ -1229,7 +1229,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
         {
             if (!_madeFrom.TryGetValue(name, out List<KeyValuePair<string, int>> parts))
             {
-                return Make("Misc", "no rule matched");
+                return Make(ItemCategory.Misc, "no rule matched");
             }
 
             // Counts are weighted by amount, at least 1 each, and Misc parts are left out, so an
@@ -1238,7 +1238,7 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             foreach (KeyValuePair<string, int> part in parts)
             {
                 string category = ByRule(part.Key).Category;
-                if (category != "Misc")
+                if (category != ItemCategory.Misc)
                 {
                     counts.TryGetValue(category, out int so);
                     counts[category] = so + Math.Max(1, part.Value);
@@ -1248,28 +1248,28 @@ Jewelcrafting/JC_Gacha_Coins = Valuables / Coins and Tokens
             string reason = "made from " + string.Join(",", parts.Select(p => p.Key).ToArray());
             if (counts.Count == 0)
             {
-                return Make("Misc", reason);
+                return Make(ItemCategory.Misc, reason);
             }
 
             // Ties go to the name first in ordinal order: 2 Creature and 2 Stone give Creature.
             string majority = counts.OrderByDescending(v => v.Value).ThenBy(v => v.Key, StringComparer.Ordinal)
                 .First().Key;
             // Mostly metal and not cooked is a worked metal part.
-            if (majority == "Ingot" && !_converted.Contains(name))
+            if (majority == ItemCategory.Ingot && !_converted.Contains(name))
             {
                 // Station output keeps Ingot instead; with 3 Ingot and 1 Wood, a crafted item
                 // becomes a worked metal part.
-                return Make("Crafting Parts", "worked metal, " + reason);
+                return Make(ItemCategory.CraftingParts, "worked metal, " + reason);
             }
 
-            bool foodOnly = counts.Keys.All(v => v == "Food" || v == "Meads" || v == "Crops" || v == "Plants");
+            bool foodOnly = counts.Keys.All(v => v == ItemCategory.Food || v == ItemCategory.Meads || v == ItemCategory.Crops || v == ItemCategory.Plants);
             // A mix of several kinds is a blend of parts, unless it is mostly wood, made only of food, or
             // comes out of a station.
-            bool treat = majority == "Wood" || (foodOnly && (majority == "Food" || majority == "Meads"));
+            bool treat = majority == ItemCategory.Wood || (foodOnly && (majority == ItemCategory.Food || majority == ItemCategory.Meads));
             // Made of 2 Creature and 2 Stone from a recipe, it is a blend and so Crafting Parts;
             // made of 1 Creature part alone, it stays Creature.
             return parts.Count > 1 && !treat && !_converted.Contains(name)
-                ? Make("Crafting Parts", "blend, " + reason)
+                ? Make(ItemCategory.CraftingParts, "blend, " + reason)
                 : Make(majority, reason);
         }
 

@@ -75,7 +75,7 @@ internal static class SlotFill
 
   private static bool RefillsPlayers(BaseChest chest) =>
     Supplies.IsUsed(chest.Container, chest.Save, Use.Refill) &&
-    Stations.Chosen(chest.Save, Use.Refill).Contains("Player");
+    Stations.Chosen(chest.Save, Use.Refill).Contains(Stations.Players);
 
   // Not while the inventory is open, the player is dead or teleporting, or a sort is running.
   private static bool CanFill(Player player) =>

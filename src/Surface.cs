@@ -70,7 +70,7 @@ namespace LorsaVel.TIMS
 		}
 
 		/// A mesh named "TIMS board" is skipped, as are disabled and shadow-only renderers.
-		private static bool IsDrawn(MeshFilter filter) => filter.name != "TIMS board"
+		private static bool IsDrawn(MeshFilter filter) => filter.name != ChestBoard.Name
 			&& filter.TryGetComponent<MeshRenderer>(out var renderer) && renderer.enabled
 			&& renderer.shadowCastingMode != UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
 
