@@ -10,10 +10,10 @@ namespace BepInEx.Configuration
         private T _value;
 
         internal ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue,
-            ConfigDescription configDescription)
+            ConfigDescription configDescription, T value)
             : base(configFile, definition, typeof(T), defaultValue, configDescription)
         {
-            _value = (T)ClampValue(defaultValue);
+            _value = (T)ClampValue(value);
         }
 
         public event EventHandler SettingChanged;

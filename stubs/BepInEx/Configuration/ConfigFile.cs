@@ -51,12 +51,11 @@ namespace BepInEx.Configuration
                 }
                 return same;
             }
-            ConfigEntry<T> entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
+            // A value saved in the file is the entry's first value, so binding saves the file once.
+            T first = _saved.TryGetValue(definition, out string text) && Deserialize(text, typeof(T), out object value)
+                ? (T)value : defaultValue;
+            ConfigEntry<T> entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription, first);
             _entries[definition] = entry;
-            if (_saved.TryGetValue(definition, out string text) && Deserialize(text, typeof(T), out object value))
-            {
-                entry.Value = (T)value;
-            }
             if (SaveOnConfigSet)
             {
                 Save();
